@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class Skin : MonoBehaviour
+{
+    public Transform head, torso, legs;
+}

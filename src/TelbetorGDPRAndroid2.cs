@@ -1,0 +1,25 @@
+using UnityEngine;
+
+internal class TelbetorGDPRAndroid2 : MonoBehaviour
+{
+    public static bool IsTelbetorGdprOptin()
+    {
+        bool result;
+        // Any failure reaching the native helper, such as running off-device, is treated as not
+        // opted in.
+        try
+        {
+            AndroidJavaObject androidJavaObject = new AndroidJavaObject("com.telbetor.promotion.Unity3d.Unity3dHelper", new object[]
+            {
+            });
+            result = androidJavaObject.CallStatic<bool>("IsTelbetorGdprOptin", new object[]
+            {
+            });
+        }
+        catch
+        {
+            result = false;
+        }
+        return result;
+    }
+}

@@ -1,0 +1,25 @@
+using UnityEngine;
+
+internal class TelbetorGDPRAndroid3 : MonoBehaviour
+{
+    public static bool IsTelbetorCountryGdpr()
+    {
+        bool result;
+        // Any failure reaching the native helper reports the country as outside the consent
+        // region.
+        try
+        {
+            AndroidJavaObject androidJavaObject = new AndroidJavaObject("com.telbetor.promotion.Unity3d.Unity3dHelper", new object[]
+            {
+            });
+            result = androidJavaObject.CallStatic<bool>("IsTelbetorCountryGdpr", new object[]
+            {
+            });
+        }
+        catch
+        {
+            result = false;
+        }
+        return result;
+    }
+}
