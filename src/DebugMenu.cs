@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using LevelGeneration;
 using Heyzap;
 
 public class DebugMenu : MonoBehaviour

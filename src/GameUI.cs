@@ -611,7 +611,7 @@ public class GameUI : MonoBehaviour
         Vibration.Impact();
     }
 
-    internal void RefreshScore(bool useAnimation)
+    internal void RefreshScore(bool useAnimation = true)
     {
         scoreText.text = Rennotra.Math.Math.GetNumberWithSuffix(Var.score);
 

@@ -944,7 +944,7 @@ public class Player : Pawn
             case JumpType.None: break;
             case JumpType.Generic: animator.SetTrigger("Jump"); break;
             case JumpType.Up: animator.SetTrigger("JumpUp"); break;
-            case JumpType.Ledge: SwitchDirection(direction, fallbackMove: true); animator.SetTrigger("WallJump"); break;
+            case JumpType.Ledge: SwitchDirection(direction, force: true); animator.SetTrigger("WallJump"); break;
             case JumpType.Panic: break;
             case JumpType.Trampoline: animator.SetTrigger("TrampolineJump"); panicFall = true; break;
         }

@@ -1,4 +1,3 @@
-using Pope;
 using UnityEngine;
 
 public class Ragdoll : MonoBehaviour

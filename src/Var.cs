@@ -44,6 +44,7 @@ public class GameData
     public int deathsInLevel = 1;
     public bool adsEnabled = true;
     public bool firstRunEver;
+    public bool hadSuccessfulLogin;
     public List<CollectedObject> collectedObjects;
 }
 
@@ -136,6 +137,7 @@ public static class Var
         data.score = score;
         data.adsEnabled = adsEnabled;
         data.firstRunEver = firstRunEver;
+        data.hadSuccessfulLogin = hadSuccessfulLogin;
 
         data.timesRateUsShown = timesRateUsShown;
 
@@ -174,6 +176,7 @@ public static class Var
             score = data.score;
             adsEnabled = data.adsEnabled;
             firstRunEver = data.firstRunEver;
+            hadSuccessfulLogin = data.hadSuccessfulLogin;
             
             collectedObjects = data.collectedObjects;
 

@@ -1,0 +1,103 @@
+using System;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Base of the tests: each runs the game through the start's own scenes on a fresh save folder, with
+/// the engine stand-in and every static of the game put back first.
+/// </summary>
+public abstract class GameTest : IDisposable
+{
+    protected readonly string dataPath;
+
+    protected GameTest()
+    {
+        EngineHost.Reset();
+        ResetStatics(typeof(GameLogic).Assembly);
+        dataPath = Path.Combine(Path.GetTempPath(), "runner-test-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dataPath);
+        System.Environment.SetEnvironmentVariable("GAME_DATA_PATH", dataPath);
+    }
+
+    public void Dispose()
+    {
+        EngineHost.Reset();
+        try
+        {
+            Directory.Delete(dataPath, true);
+        }
+        catch (IOException)
+        {
+        }
+    }
+
+    /// <summary>Every static field of the game back to its declared initial value.</summary>
+    static void ResetStatics(Assembly assembly)
+    {
+        foreach (Type type in assembly.GetTypes())
+        {
+            if (type.ContainsGenericParameters)
+            {
+                continue;
+            }
+            foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                if (!field.IsLiteral && !field.IsInitOnly)
+                {
+                    field.SetValue(null, null);
+                }
+            }
+            type.TypeInitializer?.Invoke(null, null);
+        }
+    }
+
+    /// <summary>Starts the game and plays until the loading screen has made way for the main menu.</summary>
+    protected void Launch()
+    {
+        Host.Start();
+        for (int i = 0; i < 2000 && (The.gameLogic == null || The.gameLogic.loadingScreen || !The.gameUI.mainMenuScreen.open); i++)
+        {
+            EngineHost.Step();
+        }
+        Assert.True(The.gameUI.mainMenuScreen.open, "the main menu opened");
+    }
+
+    /// <summary>Launch on a given level, as a save that holds it would.</summary>
+    protected void LaunchOnLevel(int level)
+    {
+        Var.currentLevel = level;
+        Var.Save();
+        Var.currentLevel = 1;
+        Launch();
+    }
+
+    protected static void Wait(float seconds) => EngineHost.Run(seconds);
+
+    protected static void Click(string name) => Assert.True(Host.Click(name), "clicked " + name);
+
+    protected static void Hold(float seconds)
+    {
+        EngineHost.SetKey(KeyCode.UpArrow, true);
+        EngineHost.Run(seconds);
+        EngineHost.SetKey(KeyCode.UpArrow, false);
+    }
+
+    /// <summary>Plays until the condition holds, at most the given game time; answers whether it did.</summary>
+    protected static bool RunUntil(Func<bool> condition, float maxSeconds = 10)
+    {
+        float end = Time.realtimeSinceStartup + maxSeconds;
+        while (!condition())
+        {
+            if (Time.realtimeSinceStartup > end)
+            {
+                return false;
+            }
+            EngineHost.Step();
+        }
+        return true;
+    }
+}
