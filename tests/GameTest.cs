@@ -55,10 +55,14 @@ public abstract class GameTest : IDisposable
         }
     }
 
-    /// <summary>Starts the game and plays until the loading screen has made way for the main menu.</summary>
-    protected void Launch()
+    /// <summary>
+    /// Starts the game and plays until the loading screen has made way for the main menu. setup runs
+    /// once the scene is built, before its first frame (to lay out the manual level, say).
+    /// </summary>
+    protected void Launch(Action setup = null)
     {
         Host.Start();
+        setup?.Invoke();
         for (int i = 0; i < 2000 && (The.gameLogic == null || The.gameLogic.loadingScreen || !The.gameUI.mainMenuScreen.open); i++)
         {
             EngineHost.Step();
@@ -67,12 +71,18 @@ public abstract class GameTest : IDisposable
     }
 
     /// <summary>Launch on a given level, as a save that holds it would.</summary>
-    protected void LaunchOnLevel(int level)
+    protected void LaunchOnLevel(int level, Action setup = null)
     {
         Var.currentLevel = level;
         Var.Save();
         Var.currentLevel = 1;
-        Launch();
+        Launch(setup);
+    }
+
+    /// <summary>Launches on the manual level 2 laid out from these patterns, ending at the door.</summary>
+    protected void LaunchWithPatterns(params string[] patterns)
+    {
+        LaunchOnLevel(2, () => The.gameLogic.levels[1].startPatterns = patterns);
     }
 
     protected static void Wait(float seconds) => EngineHost.Run(seconds);
