@@ -70,6 +70,14 @@ public abstract class GameTest : IDisposable
         Assert.True(The.gameUI.mainMenuScreen.open, "the main menu opened");
     }
 
+    /// <summary>Quits and starts the app again on the same save folder: a later launch.</summary>
+    protected void Relaunch(Action setup = null)
+    {
+        EngineHost.Reset();
+        ResetStatics(typeof(GameLogic).Assembly);
+        Launch(setup);
+    }
+
     /// <summary>Launch on a given level, as a save that holds it would.</summary>
     protected void LaunchOnLevel(int level, Action setup = null)
     {

@@ -1,5 +1,5 @@
 // Stand-in for the Heyzap ad SDK's banner (Heyzap.HZBannerAd): it draws nothing, it logs what it would do and
-// keeps whether a banner is up.
+// keeps whether a banner is up (none after EngineHost.Reset).
 using UnityEngine;
 
 namespace Heyzap
@@ -8,6 +8,11 @@ namespace Heyzap
     {
         /// <summary>Stand-in only: whether a banner is shown (set by ShowWithOptions, cleared by Destroy).</summary>
         public static bool showing;
+
+        static HZBannerAd()
+        {
+            EngineHost.Resetting += () => showing = false;
+        }
 
         public static void ShowWithOptions(HZBannerShowOptions showOptions)
         {

@@ -16,6 +16,7 @@ namespace Heyzap
         /// <summary>Stand-in only: rewarded ads shown since the last EngineHost.Reset.</summary>
         public static int shownCount;
 
+        // Kept across EngineHost.Reset, like the game's own statics that decide whether to set it again.
         private static AdDisplayListener displayListener;
 
         static HZIncentivizedAd()

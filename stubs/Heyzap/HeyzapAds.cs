@@ -9,8 +9,13 @@ namespace Heyzap
     {
         public const int FLAG_NO_OPTIONS = 0;
 
-        /// <summary>The consent last passed to SetGdprConsent; null while none was passed.</summary>
+        /// <summary>The consent last passed to SetGdprConsent; null while none was passed (and after EngineHost.Reset).</summary>
         public static bool? gdprConsent;
+
+        static HeyzapAds()
+        {
+            EngineHost.Resetting += () => gdprConsent = null;
+        }
 
         public static void Start(string publisherId, int flags)
         {
