@@ -5,7 +5,6 @@ using UnityEngine;
 /// A level theme: its palettes, ambient sound and the meshes that tiles take from it. The asset's
 /// name ("Dungeon", "Palace", "Ruins" or "Temple") is what Pattern matches.
 /// </summary>
-[CreateAssetMenu(fileName = "Environment", menuName = "PoP/Environment", order = 3)]
 public class Environment : ScriptableObject
 {
     public EnvPalette[] palettes;

@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using UnityEngine;
@@ -17,7 +19,7 @@ public abstract class GameTest : IDisposable
     protected GameTest()
     {
         EngineHost.Reset();
-        ResetStatics(typeof(GameLogic).Assembly);
+        ResetStatics();
         dataPath = Path.Combine(Path.GetTempPath(), "runner-test-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dataPath);
         System.Environment.SetEnvironmentVariable("GAME_DATA_PATH", dataPath);
@@ -35,9 +37,12 @@ public abstract class GameTest : IDisposable
         }
     }
 
-    /// <summary>Every static field of the game back to its declared initial value.</summary>
-    static void ResetStatics(Assembly assembly)
+    /// <summary>The game's statics as they stood before any test ran, lists as copies.</summary>
+    static readonly List<KeyValuePair<FieldInfo, object>> initialStatics = Snapshot(typeof(GameLogic).Assembly);
+
+    static List<KeyValuePair<FieldInfo, object>> Snapshot(Assembly assembly)
     {
+        var statics = new List<KeyValuePair<FieldInfo, object>>();
         foreach (Type type in assembly.GetTypes())
         {
             if (type.ContainsGenericParameters)
@@ -48,10 +53,24 @@ public abstract class GameTest : IDisposable
             {
                 if (!field.IsLiteral && !field.IsInitOnly)
                 {
-                    field.SetValue(null, null);
+                    statics.Add(new KeyValuePair<FieldInfo, object>(field, Copy(field.GetValue(null))));
                 }
             }
-            type.TypeInitializer?.Invoke(null, null);
+        }
+        return statics;
+    }
+
+    static object Copy(object value)
+    {
+        return value is IList list && value.GetType().IsGenericType ? Activator.CreateInstance(value.GetType(), list) : value;
+    }
+
+    /// <summary>Every static field of the game back to its value at the start.</summary>
+    static void ResetStatics()
+    {
+        foreach (KeyValuePair<FieldInfo, object> pair in initialStatics)
+        {
+            pair.Key.SetValue(null, Copy(pair.Value));
         }
     }
 
@@ -63,18 +82,15 @@ public abstract class GameTest : IDisposable
     {
         Host.Start();
         setup?.Invoke();
-        for (int i = 0; i < 2000 && (The.gameLogic == null || The.gameLogic.loadingScreen || !The.gameUI.mainMenuScreen.open); i++)
-        {
-            EngineHost.Step();
-        }
-        Assert.True(The.gameUI.mainMenuScreen.open, "the main menu opened");
+        Assert.True(RunUntil(() => !The.gameLogic.loadingScreen && The.gameUI.mainMenuScreen.canvasGroup.interactable),
+                    "the main menu opened");
     }
 
     /// <summary>Quits and starts the app again on the same save folder: a later launch.</summary>
     protected void Relaunch(Action setup = null)
     {
         EngineHost.Reset();
-        ResetStatics(typeof(GameLogic).Assembly);
+        ResetStatics();
         Launch(setup);
     }
 

@@ -1,0 +1,302 @@
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Traps, the mechanism and the pickups in the patterns, played as a player would, and the rules
+/// they rest on: what a revive puts back and how taken items are remembered.
+/// </summary>
+public class TrapTests : GameTest
+{
+    static Player P => The.player;
+
+    static float X => The.player.transform.position.x;
+
+    /// <summary>Launches on the manual level laid out from these patterns and taps Play.</summary>
+    void Play(params string[] patterns)
+    {
+        LaunchWithPatterns(patterns);
+        Tap("PlayButton");
+    }
+
+    /// <summary>Taps the button as soon as a player could (screens take input once they are open).</summary>
+    static void Tap(string name)
+    {
+        Assert.True(RunUntil(() => Host.Click(name), 10), "tapped " + name);
+    }
+
+    static void RunTo(float x)
+    {
+        Assert.True(RunUntil(() => X >= x), "reached x " + x);
+    }
+
+    static void Revive()
+    {
+        Tap("BuyButton");
+        Assert.True(RunUntil(() => P.alive), "revived");
+    }
+
+    /// <summary>The level's first T, the prefabs left out.</summary>
+    static T Find<T>() where T : Component
+    {
+        return The.world.GetComponentsInChildren<T>(true)[0];
+    }
+
+    static bool Has<T>() where T : Component
+    {
+        return The.world.GetComponentsInChildren<T>(true).Length > 0;
+    }
+
+    static string Score => The.gameUI.scoreText.text;
+
+    static Vector3Int[] Saved()
+    {
+        string json = File.ReadAllText(Path.Combine(Application.persistentDataPath, "GameSave.dat"));
+        return JsonUtility.FromJson<GameData>(json).collectedObjects.Select(c => c.GetPosition()).ToArray();
+    }
+
+    [Fact]
+    public void CrumblingPlatformCrumblesFallsCrashesAndIsBackAfterARevive()
+    {
+        Var.score = 1000;
+        Play("Run", "Crumble", "Gap");
+        CrumblingPlatform platform = Find<CrumblingPlatform>();
+        Vector3 home = platform.transform.position;
+
+        Assert.True(RunUntil(() => platform.crumbling));
+        Assert.InRange(X, home.x - 5.5f, home.x + 5);
+        float stepped = Time.time;
+        Assert.True(RunUntil(() => platform.transform.position.y < home.y - 0.05f));
+        Assert.InRange(Time.time - stepped, 1.1f, 1.4f);
+        Assert.True(P.alive);
+        Assert.True(RunUntil(() => !platform.gameObject.activeSelf));
+        // It crashed onto the pit's floor 12 below, leaving debris there.
+        Vector3 crash = platform.transform.position;
+        Assert.InRange(crash.y, -12.5f, -11.5f);
+        Assert.Contains(The.world.GetComponentsInChildren<GameEffect>(),
+                        e => e.name.Contains("debris") && Vector3.Distance(e.transform.position, crash) < 0.5f);
+
+        // The player falls into the gap further on and buys the revive.
+        Revive();
+        Assert.True(platform.gameObject.activeSelf);
+        Assert.Equal(home, platform.transform.position);
+        Assert.True(platform.boxCollider.enabled);
+        Assert.DoesNotContain(The.world.GetComponentsInChildren<GameEffect>(), e => e.name.Contains("debris"));
+        Assert.True(RunUntil(() => platform.crumbling));
+        Assert.InRange(X, home.x - 5.5f, home.x + 5);
+    }
+
+    [Fact]
+    public void SpikesRiseAsThePlayerNearsAndKillOnContact()
+    {
+        Play("Run", "Spikes");
+        SpikePlatform spikes = Find<SpikePlatform>();
+        float at = spikes.transform.position.x;
+
+        Assert.False(spikes.spiked);
+        Assert.True(RunUntil(() => spikes.spiked));
+        Assert.InRange(at - X, 3.5f, 4f);
+        Assert.Contains("Activate", spikes.anim.firedTriggers);
+        Assert.True(P.alive);
+
+        Assert.True(RunUntil(() => !P.alive, 2));
+        Assert.Equal(Pawn.DeathType.Spikes, P.deathType);
+        Assert.InRange(X, at - 1, at + 1);
+        Assert.Contains("Spiked", P.animator.firedTriggers);
+        Assert.Equal(GameMode.GameOver, The.gameLogic.mode);
+    }
+
+    [Fact]
+    public void SlicerKillsThePlayerUnderItsBlade()
+    {
+        Play("Run", "Spikes");
+        Slicer slicer = Find<Slicer>();
+        float blade = slicer.transform.position.x;
+
+        // A short hop over the spikes, then on under the blade.
+        RunTo(29);
+        Hold(0.05f);
+        Assert.True(RunUntil(() => !P.alive, 5));
+        Assert.Equal(Pawn.DeathType.Slicer, P.deathType);
+        Assert.InRange(X, blade - 0.5f, blade + 0.5f);
+        Assert.Contains("Slice", slicer.anim.firedTriggers);
+    }
+
+    [Fact]
+    public void PressurePlateOpensItsGateSwitchesItsTrapAndMovesItsBlock()
+    {
+        Play("Run", "Mechanism");
+        PressurePlate plate = Find<PressurePlate>();
+        Gate gate = plate.openGates[0];
+        SpikePlatform spikes = plate.disableTraps[0].GetComponent<SpikePlatform>();
+        Block bridge = plate.moveBlocks[0];
+        Assert.False(gate.open);
+        Assert.True(gate.boxCollider.enabled);
+        Assert.True(spikes.activated);
+        Assert.Equal(-12.2f, bridge.transform.position.y, 2);
+
+        Assert.True(RunUntil(() => plate.pressed));
+        Assert.InRange(X, plate.transform.position.x - 1.5f, plate.transform.position.x + 1.5f);
+        Assert.True(gate.open);
+        Assert.False(gate.boxCollider.enabled);
+        Assert.Contains("Open", gate.anim.firedTriggers);
+        Assert.False(spikes.activated);
+
+        // Through the gate, over the spikes that stay down, across the block risen into the gap.
+        bool rose = false;
+        Assert.True(RunUntil(() =>
+        {
+            rose |= spikes.spiked;
+            return X > bridge.transform.position.x + 4;
+        }, 5));
+        Assert.False(rose);
+        Assert.True(P.alive);
+        Assert.InRange(P.transform.position.y, -0.1f, 0.1f);
+        Assert.Equal(-4.2f, bridge.transform.position.y, 2);
+    }
+
+    [Fact]
+    public void CollectiblesAddScoreStayTakenAfterAReviveAndComeBackAfterAWin()
+    {
+        Play("Run", "Gap", "Crumble", "Spikes");
+        GemItem gem = Find<GemItem>();
+        Vector3Int gemAt = Vector3Int.RoundToInt(gem.transform.position);
+        Vector3Int keyAt = Vector3Int.RoundToInt(Find<KeyItem>().transform.position);
+        PotionItem potion = Find<PotionItem>();
+
+        // Jumping the gap takes the gem over it: 1500, shown shortened.
+        RunTo(26);
+        Hold(0.1f);
+        Assert.True(RunUntil(() => Score == "1.5K", 2));
+        // The crumbling bridge has the key over it.
+        Assert.True(RunUntil(() => !Has<KeyItem>(), 5));
+        Assert.Equal(1500, Var.score);
+        Assert.Equal(new[] { gemAt, keyAt }, Var.collectedObjects.Select(c => c.GetPosition()));
+
+        // Killed by the spikes, the player pays 100 to revive at the level's start.
+        Assert.True(RunUntil(() => !P.alive, 5));
+        Revive();
+        Assert.Equal("1.4K", Score);
+        Assert.False(Has<GemItem>());
+        Assert.False(Has<KeyItem>());
+        Assert.True(potion);
+        Assert.Equal(new[] { gemAt, keyAt }, Saved());
+
+        // The same jump gets nothing now; a hop over the spikes takes the potion, a jump over the
+        // slicer, then on to the door.
+        RunTo(26);
+        Hold(0.1f);
+        RunTo(85);
+        Hold(0.05f);
+        RunTo(97);
+        Hold(0.2f);
+        Assert.True(RunUntil(() => !potion, 3));
+        Assert.Equal("1.4K", Score);
+        Assert.Equal(3, Var.collectedObjects.Count);
+        Assert.True(RunUntil(() => Var.currentLevel == 3 && !The.gameLogic.loadingScreen && The.gameUI.mainMenuScreen.open, 30));
+
+        // Level 3 starts with a gap whose gem sits where the taken one did: it is there again.
+        Assert.Empty(Var.collectedObjects);
+        Assert.Empty(Saved());
+        Assert.Contains(The.world.GetComponentsInChildren<GemItem>(), g => Vector3Int.RoundToInt(g.transform.position) == gemAt);
+    }
+
+    [Fact]
+    public void TakenItemsAreMatchedByPositionWhenTheLevelIsPlayedAgain()
+    {
+        LaunchOnLevel(3);
+        Tap("PlayButton");
+        Vector3Int gemAt = Vector3Int.RoundToInt(Find<GemItem>().transform.position);
+
+        RunTo(26);
+        Hold(0.1f);
+        Assert.True(RunUntil(() => Score == "1.5K", 2));
+        Assert.True(RunUntil(() => !P.alive, 10));
+        // The offer is turned down and the game-over screen restarts the level.
+        Assert.True(RunUntil(() => The.gameUI.secondChanceScreen.open, 3));
+        Tap("Cancel");
+        Assert.False(The.gameUI.secondChanceScreen.open);
+        Tap("MainButton");
+        Assert.True(RunUntil(() => The.gameLogic && !The.gameLogic.loadingScreen && The.gameUI.mainMenuScreen.open
+                                   && !Has<GemItem>(), 10));
+        Assert.Equal(new[] { gemAt }, Saved());
+
+        // Only the taken gem is gone: the potion further on is there once its piece is reached.
+        Tap("PlayButton");
+        RunTo(26);
+        Hold(0.1f);
+        RunTo(70);
+        Assert.True(Has<PotionItem>());
+        Assert.Equal("1.5K", Score);
+    }
+
+    [Fact]
+    public void SlicerSlicesOnlyWhileThePlayerIsAheadAndInRange()
+    {
+        Play("Run", "Spikes");
+        Slicer slicer = Find<Slicer>();
+        Vector3 blade = slicer.transform.position;
+        var cuts = slicer.anim.firedTriggers;
+
+        // A hop over the spikes; the blade starts once the player is within 10 of it.
+        RunTo(29);
+        Hold(0.05f);
+        Assert.True(RunUntil(() => cuts.Count > 0));
+        Assert.InRange(Vector3.Distance(blade, P.transform.position + P.boxCollider.center), 9.7f, 10f);
+        // A jump over the blade; once the player is past, it stops.
+        RunTo(41);
+        Hold(0.2f);
+        Assert.True(RunUntil(() => X > blade.x + 1.5f, 3));
+        int count = cuts.Count;
+        Wait(2);
+        Assert.Equal(count, cuts.Count);
+        Assert.True(P.alive);
+    }
+
+    [Fact]
+    public void SpikesAreLoweredOnAReviveAndRiseAgain()
+    {
+        Var.score = 1000;
+        Play("Run", "Spikes");
+        SpikePlatform spikes = Find<SpikePlatform>();
+        Assert.True(RunUntil(() => !P.alive));
+        Assert.True(spikes.spiked);
+
+        Revive();
+        Assert.False(spikes.spiked);
+        Assert.True(spikes.modelObject.activeSelf);
+        Assert.True(RunUntil(() => spikes.spiked));
+        Assert.InRange(spikes.transform.position.x - X, 3.5f, 4f);
+        Assert.True(RunUntil(() => !P.alive, 2));
+        Assert.Equal(Pawn.DeathType.Spikes, P.deathType);
+    }
+
+    [Fact]
+    public void MechanismIsPutBackOnAReviveAndWorksAgain()
+    {
+        Var.score = 1000;
+        Play("Run", "Mechanism", "Spikes");
+        PressurePlate plate = Find<PressurePlate>();
+        Gate gate = plate.openGates[0];
+        Trap trap = plate.disableTraps[0];
+        Block bridge = plate.moveBlocks[0];
+        Assert.True(RunUntil(() => plate.pressed));
+        Assert.True(RunUntil(() => bridge.transform.position.y > -4.3f));
+
+        // Killed further on, the player revives at the level's start.
+        Assert.True(RunUntil(() => !P.alive, 15));
+        Revive();
+        Assert.False(plate.pressed);
+        Assert.False(gate.open);
+        Assert.True(gate.boxCollider.enabled);
+        Assert.True(trap.activated);
+        Assert.True(trap.GetComponent<SpikePlatform>().activated);
+        Assert.Equal(-12.2f, bridge.transform.position.y, 2);
+
+        Assert.True(RunUntil(() => plate.pressed));
+        Assert.True(gate.open);
+        Assert.False(trap.activated);
+        Assert.True(RunUntil(() => bridge.transform.position.y > -4.3f, 2));
+    }
+}
