@@ -28,9 +28,10 @@ public static class PatternsScene
         Floor(p, 0, 20);
         Item<GemItem>(p, 10, 1);
 
-        // A gap over a pitfall, with a gem to jump for.
+        // A gap over a pitfall, with a gem to jump for; the camera holds still until the landing.
         p = NewPattern("Gap", 28, Pattern.Type.Generic, true, 1);
         Floor(p, 0, 8);
+        Trigger(p, global::Trigger.Type.CameraXLock, 2, 4, 0, 4).cameraOffset = new Vector3(4, 0, 0);
         Trigger(p, global::Trigger.Type.Pitfall, 8, 18, -8, -5);
         Floor(p, 18, 28);
         Item<GemItem>(p, 13, 3).amount = 1500;
@@ -70,7 +71,6 @@ public static class PatternsScene
         plate.openGates = new[] { Gate(p, 15, 0) };
         plate.disableTraps = new[] { trap };
         plate.moveBlocks = new[] { bridge };
-        Trigger(p, global::Trigger.Type.CameraXLock, 2, 4, 0, 4).cameraOffset = new Vector3(4, 0, 0);
 
         // A step to pull up on (a half ledge), then a higher block to hang from and climb.
         p = NewPattern("Ledges", 36, Pattern.Type.Generic, true, 3);
