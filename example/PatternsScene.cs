@@ -28,10 +28,9 @@ public static class PatternsScene
         Floor(p, 0, 20);
         Item<GemItem>(p, 10, 1);
 
-        // A gap over a pitfall, with a gem to jump for; the camera holds still until the landing.
+        // A gap over a pitfall, with a gem to jump for.
         p = NewPattern("Gap", 28, Pattern.Type.Generic, true, 1);
         Floor(p, 0, 8);
-        Trigger(p, global::Trigger.Type.CameraXLock, 2, 4, 0, 4).cameraOffset = new Vector3(4, 0, 0);
         Trigger(p, global::Trigger.Type.Pitfall, 8, 18, -8, -5);
         Floor(p, 18, 28);
         Item<GemItem>(p, 13, 3).amount = 1500;
@@ -89,11 +88,13 @@ public static class PatternsScene
         Ledge(p, 30.5f, 17.5f, global::Ledge.Type.JumpAway, Pawn.Direction.Left);
         Block(p, 31, 33, 19, 5);
 
-        // A trampoline up to a high block, with a slope of props behind it.
-        p = NewPattern("Trampoline", 36, Pattern.Type.Generic, true, 2);
+        // A trampoline up to a high block, with props that vary by seed; the camera holds still
+        // from the run-up until the landing.
+        p = NewPattern("Trampoline", 64, Pattern.Type.Generic, true, 2);
         Floor(p, 0, 16);
-        Trampoline(p, 8, 0.5f);
-        Floor(p, 16, 36, 10);
+        Trigger(p, global::Trigger.Type.CameraXLock, 2, 4, 0, 4).cameraOffset = new Vector3(4, 0, 0);
+        Trampoline(p, 8, 0);
+        Floor(p, 16, 64, 10);
         SpawnRandomObjects spawner = p.gameObject.AddComponent<SpawnRandomObjects>();
         spawner.prefabList = List(Prop(p, global::Prop.Type.Debris, 4, 1).gameObject,
                                   Prop(p, global::Prop.Type.Pillars, 4, 1).gameObject);
