@@ -35,6 +35,11 @@ public static class PatternsScene
         Floor(p, 18, 28);
         Item<GemItem>(p, 13, 3).amount = 1500;
 
+        // A drop with nothing under it but the pattern's floor, for manual levels.
+        p = NewPattern("Drop", 28, Pattern.Type.Generic, false, 1);
+        Floor(p, 0, 8);
+        Floor(p, 18, 28);
+
         // A crumbling bridge over a pit whose bottom it crashes onto, with a key above it.
         p = NewPattern("Crumble", 28, Pattern.Type.Generic, true, 1);
         Floor(p, 0, 8);

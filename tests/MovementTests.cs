@@ -216,6 +216,15 @@ public class MovementTests : GameTest
         Assert.Equal("Gap", The.gameLogic.currentPattern.name);
     }
 
+    [Fact]
+    public void FallingBelowThePatternsFloorKills()
+    {
+        Play("Run", "Drop");
+        Assert.True(RunUntil(() => !P.alive, 5), "died");
+        Assert.Equal(Pawn.DeathType.Falling, P.deathType);
+        Assert.InRange(Y, -20.5f, -20);
+    }
+
     // The rules
 
     [Fact]
