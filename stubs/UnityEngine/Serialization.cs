@@ -199,7 +199,7 @@ namespace UnityEngine
             }
         }
 
-        static object Copy(object value, Type type, Dictionary<Object, Object> map, int depth)
+        internal static object Copy(object value, Type type, Dictionary<Object, Object> map, int depth)
         {
             if (value == null)
             {
@@ -324,7 +324,8 @@ namespace UnityEngine
 
         public static string ToJson(object obj)
         {
-            return JsonConvert.SerializeObject(obj, settings);
+            // As the engine's serializer, null lists, arrays, strings and [Serializable] objects are written empty.
+            return JsonConvert.SerializeObject(obj == null ? null : Serializer.Copy(obj, obj.GetType(), new Dictionary<Object, Object>(), 0), settings);
         }
 
         /// <summary>Bad JSON throws ArgumentException, as the engine's does.</summary>
