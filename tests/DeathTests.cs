@@ -22,7 +22,7 @@ public class DeathTests : GameTest
         LaunchWithPatterns("Run", "Run", "Spikes");
         SpikePlatform spikes = The.world.GetComponentInChildren<SpikePlatform>(true);
         ReviveScreen offer = The.gameUI.secondChanceScreen;
-        Tap("PlayButton");
+        Click("PlayButton");
 
         Assert.True(RunUntil(() => !The.player.alive), "the spikes killed the player");
         Assert.True(spikes.spiked);
@@ -33,7 +33,7 @@ public class DeathTests : GameTest
         Assert.Equal("    100", offer.reviveCostText.text);
         Assert.True(offer.reviveGraphics.activeSelf);
 
-        Tap("BuyButton");
+        Click("BuyButton");
         Assert.False(offer.open);
         Assert.True(RunUntil(() => The.player.alive, 2), "the player revived");
         Assert.Equal(23, The.player.transform.position.x, 2);
@@ -55,13 +55,13 @@ public class DeathTests : GameTest
         Var.deathsInLevel = (int)Var.maxDeathsInLevel - 1;
         LaunchWithPatterns(gapLate);
         ReviveScreen offer = The.gameUI.secondChanceScreen;
-        Tap("PlayButton");
+        Click("PlayButton");
 
         Assert.Equal("SKIP LEVEL?", OfferOrGameOver());
         Assert.True(offer.skipLevelGraphics.activeSelf);
         Assert.False(offer.reviveGraphics.activeSelf);
 
-        Tap("BuyButton");
+        Click("BuyButton");
         Assert.True(RunUntil(() => Var.currentLevel == 3 && The.gameUI.mainMenuScreen.open, 5), "level 3 loaded");
         Assert.Equal(Level.ProgressionType.Random, The.gameLogic.currentLevel.progressionType);
         GameData save = SavedGame();
@@ -82,7 +82,7 @@ public class DeathTests : GameTest
         Var.score = 150;
         Var.deathsInLevel = savedDeaths;
         LaunchWithPatterns(layout.Split(','));
-        Tap("PlayButton");
+        Click("PlayButton");
 
         Assert.Equal(expected, OfferOrGameOver());
         Assert.Equal(savedDeaths + 1, SavedGame().deathsInLevel);
@@ -97,7 +97,7 @@ public class DeathTests : GameTest
         LaunchWithPatterns(gapLate);
         ReviveScreen offer = The.gameUI.secondChanceScreen;
         GameOverScreen gameOver = The.gameUI.gameOverScreen;
-        Tap("PlayButton");
+        Click("PlayButton");
         Assert.Equal("REVIVE?", OfferOrGameOver());
 
         Wait(5);
@@ -112,9 +112,9 @@ public class DeathTests : GameTest
         Assert.True(The.player.transform.position.y < -5, "the player fell");
 
         RestartWith("MainButton");
-        Tap("PlayButton");
+        Click("PlayButton");
         Assert.Equal("REVIVE?", OfferOrGameOver());
-        Tap("Cancel");
+        Click("Cancel");
         Assert.True(RunUntil(() => The.gameUI.gameOverScreen.open, 1), "declining opened the game-over screen");
         RestartWith("HomeButton");
         Assert.Equal(2, SavedGame().deathsInLevel);
@@ -128,13 +128,13 @@ public class DeathTests : GameTest
         LaunchWithPatterns(gapLate);
         ReviveScreen offer = The.gameUI.secondChanceScreen;
         HZIncentivizedAd.standInReady = true;
-        Tap("PlayButton");
+        Click("PlayButton");
 
         Assert.Equal("REVIVE?", OfferOrGameOver());
         Assert.True(offer.adReviveButton.gameObject.activeSelf);
         Assert.False(offer.buyReviveButton.gameObject.activeSelf, "no buy button without the score");
 
-        Tap("AdButton");
+        Click("AdButton");
         Assert.Equal(1, HZIncentivizedAd.shownCount);
         Assert.True(RunUntil(() => The.player.alive, 2), "the player revived");
         Assert.Equal(23, The.player.transform.position.x, 2);
@@ -153,7 +153,7 @@ public class DeathTests : GameTest
         for (int round = 0; round < Var.telbetorSquareWaitTime; round++)
         {
             HZInterstitialAd.standInReady = true;
-            Tap("PlayButton");
+            Click("PlayButton");
             Assert.Equal("GAME OVER", OfferOrGameOver());
             interstitials += HZInterstitialAd.shownCount;
             squareWaits += Var.telbetorSquareWaits;
@@ -173,10 +173,10 @@ public class DeathTests : GameTest
     {
         Var.score = 150;
         LaunchWithPatterns(layout.Split(','));
-        Tap("PlayButton");
+        Click("PlayButton");
         Assert.Equal("REVIVE?", OfferOrGameOver());
 
-        Tap("BuyButton");
+        Click("BuyButton");
         Assert.True(RunUntil(() => The.player.alive, 2), "the player revived");
         Assert.Equal(expectedX, The.player.transform.position.x, 2);
         Assert.Equal(0, The.player.transform.position.y, 2);
@@ -201,7 +201,7 @@ public class DeathTests : GameTest
         {
             LaunchWithPatterns(layout.Split(','));
         }
-        Tap("PlayButton");
+        Click("PlayButton");
 
         Assert.Equal(expected, OfferOrGameOver());
         if (expected == "REVIVE?")
@@ -217,12 +217,6 @@ public class DeathTests : GameTest
     }
 
     static float revivedAtX;
-
-    /// <summary>Taps the button as soon as a player could (screens take input once opened).</summary>
-    static void Tap(string name)
-    {
-        Assert.True(RunUntil(() => Host.Click(name), 2), "tapped " + name);
-    }
 
     /// <summary>
     /// Plays until the player dies, then until the death's outcome shows: the offer's title, "GAME
@@ -250,15 +244,10 @@ public class DeathTests : GameTest
     {
         GameLogic before = The.gameLogic;
         string[] layout = before.levels[1].startPatterns;
-        Tap(button);
+        Click(button);
         Assert.True(RunUntil(() => The.gameLogic != before, 2), "the scene reloaded");
         The.gameLogic.levels[1].startPatterns = layout;
         Assert.True(RunUntil(() => !The.gameLogic.loadingScreen && The.gameUI.mainMenuScreen.open, 5), "the main menu is back");
         Assert.Equal(5.5f, The.player.transform.position.x, 2);
-    }
-
-    GameData SavedGame()
-    {
-        return JsonUtility.FromJson<GameData>(File.ReadAllText(Path.Combine(dataPath, "GameSave.dat")));
     }
 }

@@ -111,7 +111,21 @@ public abstract class GameTest : IDisposable
 
     protected static void Wait(float seconds) => EngineHost.Run(seconds);
 
-    protected static void Click(string name) => Assert.True(Host.Click(name), "clicked " + name);
+    protected static Player P => The.player;
+    protected static float X => The.player.transform.position.x;
+    protected static float Y => The.player.transform.position.y;
+
+    /// <summary>Clicks the button as soon as a player could tap it (screens take input once opened).</summary>
+    protected static void Click(string name) => Assert.True(RunUntil(() => Host.Click(name), 10), "clicked " + name);
+
+    /// <summary>Launches on the manual level laid out from these patterns and taps Play.</summary>
+    protected void Play(params string[] patterns)
+    {
+        LaunchWithPatterns(patterns);
+        Click("PlayButton");
+    }
+
+    protected GameData SavedGame() => JsonUtility.FromJson<GameData>(File.ReadAllText(Path.Combine(dataPath, "GameSave.dat")));
 
     protected static void Hold(float seconds)
     {

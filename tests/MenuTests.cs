@@ -394,7 +394,6 @@ public class MenuTests : GameTest
         return (int)typeof(TelbetorPromo).GetField("showCount", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
     }
 
-    GameData SavedGame() => JsonUtility.FromJson<GameData>(File.ReadAllText(Path.Combine(dataPath, "GameSave.dat")));
 
     /// <summary>What the game logs while the action runs (the stand-ins only log what they would show).</summary>
     static string Logged(Action action)

@@ -8,17 +8,6 @@ using Xunit;
 /// </summary>
 public class MovementTests : GameTest
 {
-    static Player P => The.player;
-    static float X => The.player.transform.position.x;
-    static float Y => The.player.transform.position.y;
-
-    /// <summary>Launches on a manual level of these patterns and presses Play.</summary>
-    void Play(params string[] patterns)
-    {
-        LaunchWithPatterns(patterns);
-        Click("PlayButton");
-    }
-
     static void Tap() => Hold(0.1f);
 
     static int Fired(string trigger) => P.animator.firedTriggers.Count(t => t == trigger);

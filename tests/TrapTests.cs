@@ -9,23 +9,6 @@ using Xunit;
 /// </summary>
 public class TrapTests : GameTest
 {
-    static Player P => The.player;
-
-    static float X => The.player.transform.position.x;
-
-    /// <summary>Launches on the manual level laid out from these patterns and taps Play.</summary>
-    void Play(params string[] patterns)
-    {
-        LaunchWithPatterns(patterns);
-        Tap("PlayButton");
-    }
-
-    /// <summary>Taps the button as soon as a player could (screens take input once they are open).</summary>
-    static void Tap(string name)
-    {
-        Assert.True(RunUntil(() => Host.Click(name), 10), "tapped " + name);
-    }
-
     static void RunTo(float x)
     {
         Assert.True(RunUntil(() => X >= x), "reached x " + x);
@@ -33,7 +16,7 @@ public class TrapTests : GameTest
 
     static void Revive()
     {
-        Tap("BuyButton");
+        Click("BuyButton");
         Assert.True(RunUntil(() => P.alive), "revived");
     }
 
@@ -206,7 +189,7 @@ public class TrapTests : GameTest
     public void TakenItemsAreMatchedByPositionWhenTheLevelIsPlayedAgain()
     {
         LaunchOnLevel(3);
-        Tap("PlayButton");
+        Click("PlayButton");
         Vector3Int gemAt = Vector3Int.RoundToInt(Find<GemItem>().transform.position);
 
         RunTo(26);
@@ -215,15 +198,15 @@ public class TrapTests : GameTest
         Assert.True(RunUntil(() => !P.alive, 10));
         // The offer is turned down and the game-over screen restarts the level.
         Assert.True(RunUntil(() => The.gameUI.secondChanceScreen.open, 3));
-        Tap("Cancel");
+        Click("Cancel");
         Assert.False(The.gameUI.secondChanceScreen.open);
-        Tap("MainButton");
+        Click("MainButton");
         Assert.True(RunUntil(() => The.gameLogic && !The.gameLogic.loadingScreen && The.gameUI.mainMenuScreen.open
                                    && !Has<GemItem>(), 10));
         Assert.Equal(new[] { gemAt }, Saved());
 
         // Only the taken gem is gone: the potion further on is there once its piece is reached.
-        Tap("PlayButton");
+        Click("PlayButton");
         RunTo(26);
         Hold(0.1f);
         RunTo(70);

@@ -7,7 +7,6 @@ namespace GameAnalyticsSDK
     public enum GAProgressionStatus
     {
         Undefined,
-        Start,
         Complete,
         Fail,
     }

@@ -1,9 +1,9 @@
-// Stand-in for the Unity engine's Animator (UnityEngine): it keeps the parameters it is given and
-// moves nothing, as there are no clips. The scene attaches clip events with AddEvent (stand-in
-// only): setting that trigger, playing or cross-fading to that state, or turning that bool on
-// sends the method after the delay to the scripts on the animator's object; a repeating one is
-// sent again every delay seconds while that bool stays on. firedTriggers (stand-in only) lists
-// every trigger set, in order.
+// Stand-in for the Unity engine's Animator (UnityEngine): it keeps its bools and moves nothing, as
+// there are no clips (nor blends for the float parameters). The scene attaches clip events with
+// AddEvent (stand-in only): setting that trigger, playing or cross-fading to that state, or turning
+// that bool on sends the method after the delay to the scripts on the animator's object; a
+// repeating one is sent again every delay seconds while that bool stays on. firedTriggers
+// (stand-in only) lists every trigger set, in order.
 using System;
 using System.Collections.Generic;
 
@@ -26,7 +26,6 @@ namespace UnityEngine
         // Part of the controller, so copies made by Instantiate keep them.
         [SerializeField] List<ClipEvent> clipEvents = new List<ClipEvent>();
         readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
-        readonly Dictionary<string, float> floats = new Dictionary<string, float>();
 
         /// <summary>
         /// Stand-in only: the clip event a trigger, state or bool sends, delay seconds of scaled time
@@ -60,12 +59,6 @@ namespace UnityEngine
 
         public void SetFloat(string name, float value)
         {
-            floats[name] = value;
-        }
-
-        public float GetFloat(string name)
-        {
-            return floats.TryGetValue(name, out float value) ? value : 0f;
         }
 
         public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
@@ -82,7 +75,6 @@ namespace UnityEngine
         public void Rebind()
         {
             bools.Clear();
-            floats.Clear();
         }
 
         /// <summary>A disabled or inactive animator plays nothing, so it sends no events.</summary>

@@ -19,7 +19,6 @@ namespace UnityEngine
     public enum NetworkReachability
     {
         NotReachable,
-        ReachableViaCarrierDataNetwork,
         ReachableViaLocalAreaNetwork,
     }
 
@@ -96,11 +95,6 @@ namespace UnityEngine
         public static void Log(object message)
         {
             Console.WriteLine("[Log] " + message);
-        }
-
-        public static void LogWarning(object message)
-        {
-            Console.WriteLine("[Warning] " + message);
         }
 
         public static void LogError(object message)
@@ -204,11 +198,6 @@ namespace UnityEngine
             return Data.ints.TryGetValue(key, out int value) ? value : defaultValue;
         }
 
-        public static float GetFloat(string key, float defaultValue = 0f)
-        {
-            return Data.floats.TryGetValue(key, out float value) ? value : defaultValue;
-        }
-
         public static void SetString(string key, string value)
         {
             DeleteKey(key);
@@ -219,17 +208,6 @@ namespace UnityEngine
         {
             DeleteKey(key);
             Data.ints[key] = value;
-        }
-
-        public static void SetFloat(string key, float value)
-        {
-            DeleteKey(key);
-            Data.floats[key] = value;
-        }
-
-        public static bool HasKey(string key)
-        {
-            return Data.strings.ContainsKey(key) || Data.ints.ContainsKey(key) || Data.floats.ContainsKey(key);
         }
 
         public static void DeleteKey(string key)

@@ -10,10 +10,7 @@ namespace UnityEngine.Rendering
 {
     public enum AmbientMode
     {
-        Skybox = 0,
-        Trilight = 1,
         Flat = 3,
-        Custom = 4,
     }
 }
 
@@ -145,18 +142,8 @@ namespace UnityEngine
 
     public class ParticleSystem : Component
     {
-        bool playing;
-
-        public bool isPlaying => playing;
-
-        public void Play()
-        {
-            playing = true;
-        }
-
         public void Stop()
         {
-            playing = false;
         }
     }
 
@@ -169,21 +156,13 @@ namespace UnityEngine
         public bool mute;
         public float minDistance = 1f;
         public float maxDistance = 500f;
-        bool playing;
-        double startedAt;
-
-        /// <summary>From Play until Stop, or until the clip has played through at this pitch in unscaled time unless it loops.</summary>
-        public bool isPlaying => playing && clip && (loop || Time.realNow - startedAt < clip.length / Math.Abs(pitch));
 
         public void Play()
         {
-            playing = true;
-            startedAt = Time.realNow;
         }
 
         public void Stop()
         {
-            playing = false;
         }
     }
 

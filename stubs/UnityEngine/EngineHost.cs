@@ -120,12 +120,6 @@ namespace UnityEngine
             releaseAfterFrame.Add(key);
         }
 
-        /// <summary>What EventSystem.IsPointerOverGameObject answers.</summary>
-        public static void SetPointerOverUI(bool over)
-        {
-            pointerOverUI = over;
-        }
-
         /// <summary>Back to empty: no objects, scenes, input or time; settings to their defaults.</summary>
         public static void Reset()
         {

@@ -4,7 +4,6 @@
 // RectTransform.
 using System;
 using System.Collections.Generic;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 namespace UnityEngine
@@ -39,7 +38,6 @@ namespace UnityEngine
         public Transform transform => (Transform)components[0];
         public bool activeSelf => activeSelfFlag;
         public bool activeInHierarchy => hierActive;
-        public Scene scene => new Scene(transform.root.gameObject.sceneName);
 
         public void SetActive(bool value)
         {

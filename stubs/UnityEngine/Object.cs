@@ -75,24 +75,9 @@ namespace UnityEngine
             }
         }
 
-        public static T Instantiate<T>(T original) where T : Object
-        {
-            return (T)Serializer.Instantiate(original, false, Vector3.zero, Quaternion.identity);
-        }
-
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
             return (T)Serializer.Instantiate(original, true, position, rotation);
-        }
-
-        public static Object Instantiate(Object original)
-        {
-            return Serializer.Instantiate(original, false, Vector3.zero, Quaternion.identity);
-        }
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-        {
-            return Serializer.Instantiate(original, true, position, rotation);
         }
 
         /// <summary>The live components (or game objects) of type T, in creation order.</summary>

@@ -166,12 +166,6 @@ namespace UnityEngine
                 v.z + q.w * tz + (q.x * ty - q.y * tx));
         }
 
-        // The engine treats quaternions whose dot product is this close to 1 as equal.
-        public static bool operator ==(Quaternion a, Quaternion b) =>
-            a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w > 0.999999f;
-
-        public static bool operator !=(Quaternion a, Quaternion b) => !(a == b);
-
         public bool Equals(Quaternion other) =>
             x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w);
         public override bool Equals(object obj) => obj is Quaternion other && Equals(other);
