@@ -149,11 +149,6 @@ public static class Build
         return screen;
     }
 
-    public static T[] Array<T>(params T[] items)
-    {
-        return items;
-    }
-
     public static List<T> List<T>(params T[] items)
     {
         return new List<T>(items);

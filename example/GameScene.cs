@@ -12,7 +12,7 @@ public static class GameScene
     public static void Build()
     {
         // Resources come first: GameUI.Awake reads The.resources for the social buttons.
-        ResourceManager resources = BuildResources();
+        BuildResources();
 
         GameLogic logic = Add<GameLogic>(Obj("GameLogic"));
         logic.levels = new[]
@@ -46,7 +46,7 @@ public static class GameScene
         Add<Camera>(cameraObject).fieldOfView = 40;
         Add<GameCamera>(cameraObject);
 
-        BuildPlayer(resources);
+        BuildPlayer();
         BuildUI();
 
         Add<Purchaser>(Obj("Purchaser"));
@@ -152,7 +152,7 @@ public static class GameScene
         return make(prefabHolder);
     }
 
-    static ResourceManager BuildResources()
+    static void BuildResources()
     {
         prefabHolder = null;
         ResourceManager resources = Add<ResourceManager>(Obj("ResourceManager"));
@@ -214,7 +214,6 @@ public static class GameScene
         ui.facebookIcon = Sprite("Facebook");
         ui.instagramIcon = Sprite("Instagram");
         ui.twitterIcon = Sprite("Twitter");
-        return resources;
     }
 
     static ResourceManager.UIAssets.Button UIButton(string name)
@@ -222,7 +221,7 @@ public static class GameScene
         return new ResourceManager.UIAssets.Button { normalSprite = Sprite(name), pressedSprite = Sprite(name + " pressed") };
     }
 
-    static void BuildPlayer(ResourceManager resources)
+    static void BuildPlayer()
     {
         GameObject go = Obj("Player");
         Box(go, new Vector3(1, 3, 1), new Vector3(0, 1.5f, 0));
