@@ -356,7 +356,7 @@ public static class GameScene
         gameOver.levelTexts = new[] { Text("LevelText", go) };
         gameOver.levelPercText = Text("LevelPercent", go);
         gameOver.replayButton = Button("MainButton", go, gameOver.MainButton);
-        gameOver.continueButton = Button("ContinueButton", go, gameOver.MainButton);
+        gameOver.continueButton = Button("MainButton", go, gameOver.MainButton);
         Button("HomeButton", go, gameOver.HomeButton);
 
         ReviveScreen revive = Screen<ReviveScreen>("SecondChanceScreen", root, "REVIVE?");
