@@ -380,13 +380,7 @@ namespace UnityEngine
                 {
                     found.Add(self);
                 }
-                foreach (Component c in g.components)
-                {
-                    if (!c.destroyed && c is T t)
-                    {
-                        found.Add(t);
-                    }
-                }
+                g.AddComponentsTo(found);
             }
             return found.ToArray();
         }

@@ -151,6 +151,13 @@ namespace UnityEngine
         public T[] GetComponents<T>()
         {
             List<T> found = new List<T>();
+            AddComponentsTo(found);
+            return found.ToArray();
+        }
+
+        /// <summary>Adds this object's live components of type T to the list.</summary>
+        internal void AddComponentsTo<T>(List<T> found)
+        {
             foreach (Component c in components)
             {
                 if (!c.destroyed && c is T t)
@@ -158,7 +165,6 @@ namespace UnityEngine
                     found.Add(t);
                 }
             }
-            return found.ToArray();
         }
 
         public T GetComponentInChildren<T>(bool includeInactive = false)
@@ -182,13 +188,7 @@ namespace UnityEngine
             {
                 return;
             }
-            foreach (Component c in g.components)
-            {
-                if (!c.destroyed && c is T x)
-                {
-                    found.Add(x);
-                }
-            }
+            g.AddComponentsTo(found);
             foreach (Transform child in t.children)
             {
                 Collect(child, includeInactive, found);
