@@ -219,14 +219,15 @@ public class MenuTests : GameTest
     [Fact]
     public void Launch_PassesConsentToTheAdSdk_AndShowsThePromotionOnLaterRunsOnly()
     {
-        Launch();
+        Assert.DoesNotContain("showPromotion", Logged(() => Launch()));
         // Outside a consent country the player counts as opted in.
         Assert.True(HeyzapAds.gdprConsent);
         Assert.True(HZBannerAd.showing);
         Assert.Equal(0, PromotionsShown());
         Assert.False(SavedGame().firstRunEver);
 
-        Relaunch();
+        // The request reaches the native helper, whose stand-in logs it.
+        Assert.Contains("Unity3dHelper.showPromotion", Logged(() => Relaunch()));
         Assert.True(HeyzapAds.gdprConsent);
         Assert.Equal(1, PromotionsShown());
     }

@@ -237,18 +237,24 @@ namespace UnityEngine
     }
 
     /// <summary>No Java helper is here: calls do nothing and return their type's default.</summary>
+    /// <summary>Logs each call it is given, the class and the method; answers its type's default.</summary>
     public class AndroidJavaObject : IDisposable
     {
+        readonly string className;
+
         public AndroidJavaObject(string className, params object[] args)
         {
+            this.className = className;
         }
 
         public void CallStatic(string methodName, params object[] args)
         {
+            CallStatic<object>(methodName, args);
         }
 
         public T CallStatic<T>(string methodName, params object[] args)
         {
+            Debug.Log("AndroidJava: " + className + "." + methodName);
             return default(T);
         }
 
