@@ -18,7 +18,7 @@ public static class GameScene
         logic.levels = new[]
         {
             MakeLevel("Level 1", Level.ProgressionType.Random, 60, 1, 1),
-            MakeLevel("Level 2", Level.ProgressionType.Manual, 0, 1, 2, "Run", "Ledges", "Mechanism"),
+            MakeLevel("Level 2", Level.ProgressionType.Manual, 0, 1, 2, "Run", "Crumble", "Ledges", "Mechanism"),
             MakeLevel("Level 3", Level.ProgressionType.Random, 150, 1, 2),
         };
         UnlockedPatterns late = ScriptableObject.CreateInstance<UnlockedPatterns>();

@@ -4,7 +4,10 @@ using static Pieces;
 
 /// <summary>
 /// Builds the "Patterns" scene in code: one root holding the pattern prefabs the levels are chained
-/// from. Each pattern starts at its own origin and ends at its end point; its floors' tops are at 0.
+/// from. Each pattern starts at its own origin and ends at its end point; its first floor's top is at
+/// 0. Where a drop off a raised end would carry the player past the start of what follows (the
+/// mechanism's plate after the ledges, the step after the crumbling bridge's wall in level 2), the
+/// end point is at the height of the floor it ends on.
 /// </summary>
 public static class PatternsScene
 {
@@ -40,14 +43,15 @@ public static class PatternsScene
         Floor(p, 0, 8);
         Floor(p, 18, 28);
 
-        // A crumbling bridge over a pit whose bottom it crashes onto, with a key above it.
-        p = NewPattern("Crumble", 28, Pattern.Type.Generic, true, 1);
+        // A crumbling bridge over a pit whose bottom it crashes onto, with a key above it; the wall
+        // at its end holds the player on it until they jump to its top's edge and climb.
+        p = NewPattern("Crumble", 28, Pattern.Type.Generic, true, 1, 4);
         Floor(p, 0, 8);
-        Crumbling(p, 8, 18, 0);
-        Trigger(p, global::Trigger.Type.Pitfall, 8, 18, -8, -5);
-        Floor(p, 8, 18, -12);
-        Floor(p, 18, 28);
-        Item<KeyItem>(p, 13, 2);
+        Crumbling(p, 8, 14, 0);
+        Trigger(p, global::Trigger.Type.Pitfall, 8, 14, -8, -5);
+        Floor(p, 8, 14, -12);
+        Floor(p, 14, 28, 4);
+        Item<KeyItem>(p, 11, 2);
 
         // Spikes in the floor that rise as the player nears, and a slicer further on.
         p = NewPattern("Spikes", 36, Pattern.Type.Generic, true, 2);
@@ -77,7 +81,7 @@ public static class PatternsScene
         plate.moveBlocks = new[] { bridge };
 
         // A step to pull up on (a half ledge), then a higher block to hang from and climb.
-        p = NewPattern("Ledges", 36, Pattern.Type.Generic, true, 3);
+        p = NewPattern("Ledges", 36, Pattern.Type.Generic, true, 3, 6);
         Floor(p, 0, 10);
         Floor(p, 10, 16, 2);
         Block(p, 16, 36, 6);
@@ -133,7 +137,7 @@ public static class PatternsScene
         Door(p, 12, 0);
     }
 
-    static Transform NewPattern(string name, float length, Pattern.Type type, bool isPuzzle, int difficulty)
+    static Transform NewPattern(string name, float length, Pattern.Type type, bool isPuzzle, int difficulty, float endTop = 0)
     {
         // Prefabs are laid out apart from each other, high above the level.
         GameObject go = Obj(name, root, count * 100, 1000);
@@ -143,7 +147,7 @@ public static class PatternsScene
         pattern.isPuzzle = isPuzzle;
         pattern.difficulty = difficulty;
         pattern.startPoint = Obj("StartPoint", go.transform).transform;
-        pattern.endPoint = Obj("EndPoint", go.transform, length).transform;
+        pattern.endPoint = Obj("EndPoint", go.transform, length, endTop).transform;
         pattern.VariableDifficultyObjects = new GameObject[0];
         pattern.VariableHelpfulObjects = new GameObject[0];
         pattern.environmentContent = new Pattern.EnvironmentContent();

@@ -129,7 +129,7 @@ public class LevelTests : GameTest
     {
         LastSessionHoursAgo(25);
         LaunchOnLevel(2);
-        Assert.Equal(new[] { "Run", "Tutorial", "Ledges", "Mechanism", "End" }, Names());
+        Assert.Equal(new[] { "Run", "Tutorial", "Crumble", "Ledges", "Mechanism", "End" }, Names());
         AssertChained();
         Assert.Equal(The.finishDoor.transform.position.x, Var.levelLength, 3);
     }
@@ -156,7 +156,7 @@ public class LevelTests : GameTest
 
         Assert.True(RunUntilRestarted(logic), "next level");
         Assert.Equal(2, Var.currentLevel);
-        Assert.Equal(new[] { "Run", "Ledges", "Mechanism", "End" }, Names());
+        Assert.Equal(new[] { "Run", "Crumble", "Ledges", "Mechanism", "End" }, Names());
         Assert.Equal("LEVEL 2", The.gameUI.levelNumber.text);
         Assert.True(ReferenceEquals(patterns, GameLogic.allPatterns), "the patterns were loaded once");
         Assert.Equal(2, JsonUtility.FromJson<GameData>(File.ReadAllText(SavePath)).currentLevel);

@@ -146,7 +146,7 @@ public class MovementTests : GameTest
         Wait(0.3f);
         Tap();
         RunUntilLanded();
-        Assert.Equal(14, Y, 2);
+        Assert.Equal(20, Y, 2);
 
         // The pillar: a short jump catches the JumpAway ledge, and the next press jumps back off it.
         RunUntilStopped(80);
@@ -233,27 +233,15 @@ public class MovementTests : GameTest
 
     [Theory]
     [InlineData(0, false, "Land soft")]
-    [InlineData(0.65f, true, "Land soft")]
+    [InlineData(0.25f, true, "Land soft")]
     [InlineData(1.6f, true, "Land hard")]
     public void LandingsAreSoftOrHardByFallSpeed(float hold, bool hard, string sound)
     {
-        Play("Ledges", "Run", "Run");
-        // Up the step and the block to the top, 6 units up.
-        RunUntilStopped(9);
-        Tap();
-        RunUntilLanded();
-        RunUntilStopped(15);
-        Tap();
-        Assert.True(RunUntil(() => P.state == Pawn.State.LedgeGrab, 2), "grabbed the edge");
-        Wait(0.3f);
-        Tap();
-        RunUntilLanded();
-        Assert.Equal(6, Y, 2);
-
-        // From the top to the floor beyond, running off the edge or jumping.
-        Assert.True(RunUntil(() => X > 20, 2));
+        // From the trampoline's high block, 10 up, to the run piece beyond.
+        Play("Run", "Trampoline", "Run");
+        Assert.True(RunUntil(() => X > 80 && P.grounded, 10), "on the high block");
         Hold(hold);
-        Assert.True(RunUntil(() => Y < 5, 3), "off the top");
+        Assert.True(RunUntil(() => Y < 9, 3), "off the top");
         float fall = 0;
         Assert.True(RunUntil(() =>
         {

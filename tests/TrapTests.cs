@@ -39,20 +39,68 @@ public class TrapTests : GameTest
         return JsonUtility.FromJson<GameData>(json).collectedObjects.Select(c => c.GetPosition()).ToArray();
     }
 
+    // Level 2 from the main menu: its crumbling bridge drops whoever stays on it against the wall
+    // at its end; a player who climbs the wall in time goes on, through the ledges and the
+    // mechanism to the door. The key over it is kept.
     [Fact]
-    public void CrumblingPlatformCrumblesFallsCrashesAndIsBackAfterARevive()
+    public void CrumblingBridgeDropsWhoStaysOnItAndLevel2IsPlayedThrough()
     {
-        Var.score = 1000;
-        Play("Run", "Crumble", "Gap");
+        LaunchOnLevel(2);
+        Click("PlayButton");
         CrumblingPlatform platform = Find<CrumblingPlatform>();
         Vector3 home = platform.transform.position;
+        Vector3Int keyAt = Vector3Int.RoundToInt(Find<KeyItem>().transform.position);
 
         Assert.True(RunUntil(() => platform.crumbling));
-        Assert.InRange(X, home.x - 5.5f, home.x + 5);
         float stepped = Time.time;
         Assert.True(RunUntil(() => platform.transform.position.y < home.y - 0.05f));
         Assert.InRange(Time.time - stepped, 1.1f, 1.4f);
+        Assert.InRange(X, home.x + 2, home.x + 3);
+        Assert.True(RunUntil(() => !P.alive, 2));
+        Assert.Equal(Pawn.DeathType.Falling, P.deathType);
+        Assert.True(Y < home.y - 4);
+        Assert.Equal(new[] { keyAt }, Saved());
+
+        // No offer this early in the level: the game-over screen replays it, the key taken.
+        GameLogic before = The.gameLogic;
+        Click("MainButton");
+        Assert.True(RunUntil(() => The.gameLogic != before && !The.gameLogic.loadingScreen && The.gameUI.mainMenuScreen.open));
+        Click("PlayButton");
+        platform = Find<CrumblingPlatform>();
+
+        // At the wall a jump catches its edge and a tap climbs it; the bridge drops without the player.
+        Assert.True(RunUntil(() => platform.crumbling));
+        Assert.False(Has<KeyItem>());
+        Assert.True(RunUntil(() => P.velocity.x == 0));
+        Hold(0.1f);
+        Assert.True(RunUntil(() => P.state == Pawn.State.LedgeGrab, 1));
+        Wait(0.3f);
+        Hold(0.1f);
+        Assert.True(RunUntil(() => !platform.gameObject.activeSelf, 3));
         Assert.True(P.alive);
+        Assert.Equal(home.y + 4, Y, 2);
+
+        // The ledges' low step at 58, their high block at 64, then on level with the mechanism's
+        // plate and to the door.
+        Assert.True(RunUntil(() => X > 57 && P.velocity.x == 0));
+        Hold(0.1f);
+        Assert.True(RunUntil(() => X > 63 && P.velocity.x == 0));
+        Hold(0.1f);
+        Assert.True(RunUntil(() => P.state == Pawn.State.LedgeGrab, 1));
+        Wait(0.3f);
+        Hold(0.1f);
+        PressurePlate plate = Find<PressurePlate>();
+        Assert.True(RunUntil(() => plate.pressed, 5));
+        Assert.True(RunUntil(() => Var.currentLevel == 3, 10));
+    }
+
+    [Fact]
+    public void CrumblingPlatformCrashesOntoThePitsFloorAndIsBackAfterARevive()
+    {
+        Var.score = 1000;
+        Play("Run", "Run", "Crumble");
+        CrumblingPlatform platform = Find<CrumblingPlatform>();
+        Vector3 home = platform.transform.position;
         Assert.True(RunUntil(() => !platform.gameObject.activeSelf));
         // It crashed onto the pit's floor 12 below, leaving debris there.
         Vector3 crash = platform.transform.position;
@@ -60,14 +108,14 @@ public class TrapTests : GameTest
         Assert.Contains(The.world.GetComponentsInChildren<GameEffect>(),
                         e => e.name.Contains("debris") && Vector3.Distance(e.transform.position, crash) < 0.5f);
 
-        // The player falls into the gap further on and buys the revive.
+        // The player fell with it and buys the revive.
         Revive();
         Assert.True(platform.gameObject.activeSelf);
         Assert.Equal(home, platform.transform.position);
         Assert.True(platform.boxCollider.enabled);
         Assert.DoesNotContain(The.world.GetComponentsInChildren<GameEffect>(), e => e.name.Contains("debris"));
         Assert.True(RunUntil(() => platform.crumbling));
-        Assert.InRange(X, home.x - 5.5f, home.x + 5);
+        Assert.InRange(X, home.x - 3.5f, home.x - 2.5f);
     }
 
     [Fact]
@@ -142,41 +190,37 @@ public class TrapTests : GameTest
     [Fact]
     public void CollectiblesAddScoreStayTakenAfterAReviveAndComeBackAfterAWin()
     {
-        Play("Run", "Gap", "Crumble", "Spikes");
+        Play("Run", "Gap", "Spikes");
         GemItem gem = Find<GemItem>();
         Vector3Int gemAt = Vector3Int.RoundToInt(gem.transform.position);
-        Vector3Int keyAt = Vector3Int.RoundToInt(Find<KeyItem>().transform.position);
         PotionItem potion = Find<PotionItem>();
 
         // Jumping the gap takes the gem over it: 1500, shown shortened.
         RunTo(26);
         Hold(0.1f);
         Assert.True(RunUntil(() => Score == "1.5K", 2));
-        // The crumbling bridge has the key over it.
-        Assert.True(RunUntil(() => !Has<KeyItem>(), 5));
         Assert.Equal(1500, Var.score);
-        Assert.Equal(new[] { gemAt, keyAt }, Var.collectedObjects.Select(c => c.GetPosition()));
+        Assert.Equal(new[] { gemAt }, Var.collectedObjects.Select(c => c.GetPosition()));
 
         // Killed by the spikes, the player pays 100 to revive at the level's start.
         Assert.True(RunUntil(() => !P.alive, 5));
         Revive();
         Assert.Equal("1.4K", Score);
         Assert.False(Has<GemItem>());
-        Assert.False(Has<KeyItem>());
         Assert.True(potion);
-        Assert.Equal(new[] { gemAt, keyAt }, Saved());
+        Assert.Equal(new[] { gemAt }, Saved());
 
         // The same jump gets nothing now; a hop over the spikes takes the potion, a jump over the
         // slicer, then on to the door.
         RunTo(26);
         Hold(0.1f);
-        RunTo(85);
+        RunTo(57);
         Hold(0.05f);
-        RunTo(97);
+        RunTo(69);
         Hold(0.2f);
         Assert.True(RunUntil(() => !potion, 3));
         Assert.Equal("1.4K", Score);
-        Assert.Equal(3, Var.collectedObjects.Count);
+        Assert.Equal(2, Var.collectedObjects.Count);
         Assert.True(RunUntil(() => Var.currentLevel == 3 && !The.gameLogic.loadingScreen && The.gameUI.mainMenuScreen.open, 30));
 
         // Level 3 starts with a gap whose gem sits where the taken one did: it is there again.
