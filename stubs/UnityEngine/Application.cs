@@ -236,7 +236,6 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>No Java helper is here: calls do nothing and return their type's default.</summary>
     /// <summary>Logs each call it is given, the class and the method; answers its type's default.</summary>
     public class AndroidJavaObject : IDisposable
     {
