@@ -134,6 +134,12 @@ public abstract class GameTest : IDisposable
         EngineHost.SetKey(KeyCode.UpArrow, false);
     }
 
+    /// <summary>Plays until the scene has been loaded again and its main menu is open.</summary>
+    protected static bool RunUntilRestarted(GameLogic old, float maxSeconds = 10)
+    {
+        return RunUntil(() => The.gameLogic != old && The.gameUI.mainMenuScreen.open && !The.gameLogic.loadingScreen, maxSeconds);
+    }
+
     /// <summary>Plays until the condition holds, at most the given game time; answers whether it did.</summary>
     protected static bool RunUntil(Func<bool> condition, float maxSeconds = 10)
     {

@@ -35,12 +35,6 @@ public class LevelTests : GameTest
         PlayerPrefs.Save();
     }
 
-    /// <summary>Plays until the scene has been loaded again and its main menu is open.</summary>
-    static bool RunUntilRestarted(GameLogic old, float maxSeconds = 10)
-    {
-        return RunUntil(() => The.gameLogic != old && The.gameUI.mainMenuScreen.open && !The.gameLogic.loadingScreen, maxSeconds);
-    }
-
     // Jobs
 
     [Fact]

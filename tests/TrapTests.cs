@@ -64,7 +64,7 @@ public class TrapTests : GameTest
         // No offer this early in the level: the game-over screen replays it, the key taken.
         GameLogic before = The.gameLogic;
         Click("MainButton");
-        Assert.True(RunUntil(() => The.gameLogic != before && !The.gameLogic.loadingScreen && The.gameUI.mainMenuScreen.open));
+        Assert.True(RunUntilRestarted(before));
         Click("PlayButton");
         platform = Find<CrumblingPlatform>();
 
