@@ -479,7 +479,9 @@ public class Pawn : MonoBehaviour
                                                         }
                                                     }                                              
                                                 }
-                                                if (this.transform.position.y < topEdgeY)
+                                                // A pawn resting on the top, not rising, is held
+                                                // there and stays grounded, as on a platform.
+                                                if (this.transform.position.y < topEdgeY || velocity.y <= 0f)
                                                 {
                                                     // Only the top unit of a landable block catches the
                                                     // pawn; deeper overlaps fall through to side
@@ -492,6 +494,7 @@ public class Pawn : MonoBehaviour
                                                         }                                               
                                                         position3.y = topEdgeY;
                                                         velocity.y = 0f;
+                                                        grounded = true;
                                                     }
                                                 }
                                                 // Head hit from below; the 0.1 inset keeps corner

@@ -163,6 +163,17 @@ public class MovementTests : GameTest
         RunUntilLanded();
         Assert.True(P.alive);
         Assert.Equal(Pawn.Direction.Right, P.direction);
+
+        // A held jump at the pillar lands on its bare block top: the player stays on the ground
+        // there, and a tap jumps off it.
+        RunUntilStopped(ledgeX - 1);
+        Hold(1.2f);
+        Assert.Equal(24.8f, Y, 2);
+        Assert.False(RunUntil(() => !P.grounded || P.state == Pawn.State.InAir, 0.5f), "stays on the pillar");
+        int jumps = Fired("Jump");
+        Tap();
+        Assert.Equal(jumps + 1, Fired("Jump"));
+        Assert.True(Y > 25, "jumped off the pillar");
     }
 
     [Fact]
