@@ -197,12 +197,22 @@ public class GameCamera : MonoBehaviour
         {
             type = targetType;
 
+            // Without interpolation a running blend stops and the new target is taken at once.
+            if (!interpolate && targetSwitchCoroutine != null)
+            {
+                StopCoroutine(targetSwitchCoroutine);
+            }
+
             switch (type)
             {
                 case Type.Normal:
                     if (interpolate)
                     {
                         SwitchTarget(0, 1.2f, targetSwitchCurve);
+                    }
+                    else
+                    {
+                        targetSwitchT = 0;
                     }
                     targetTrigger = null;
                     break;
@@ -212,11 +222,19 @@ public class GameCamera : MonoBehaviour
                         SwitchTarget(1, 1.4f, targetSwitchCurve);
                         
                     }
+                    else
+                    {
+                        targetSwitchT = 1;
+                    }
                     break;
                 case Type.NormalCentered:
                     if (interpolate)
                     {
                         SwitchTarget(0, 1.2f, targetSwitchCurve);
+                    }
+                    else
+                    {
+                        targetSwitchT = 0;
                     }
                     targetTrigger = null;
                     break;
