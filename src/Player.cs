@@ -480,11 +480,12 @@ public class Player : Pawn
             }
         }
 
-        // AbortLedgeClimb stops this coroutine, so nothing below runs once the grabbed object is
-        // gone.
+        // AbortLedgeClimb stops this coroutine only at its next yield, so it ends here once the
+        // grabbed object is gone.
         if (!grabbedObject)
         {
             AbortLedgeClimb(false);
+            yield break;
         }
 
         // This consumes the press so the climb does not also trigger a ground jump.
@@ -518,6 +519,7 @@ public class Player : Pawn
                     if (!grabbedObject)
                     {
                         AbortLedgeClimb(false);
+                        yield break;
                     }
 
                     t += Time.deltaTime / dur;
