@@ -720,8 +720,8 @@ public class GameLogic : MonoBehaviour {
 	}
 
 	public void Revive() {
-		// A revive is ignored only when one is already in progress and canRevive is still true.
-		if (reviving && Var.canRevive) return;
+		// A revive is ignored while one is already in progress.
+		if (reviving) return;
 		Var.canRevive = false;
 		reviving = true;
 		StartCoroutine(ReviveSequence());

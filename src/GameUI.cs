@@ -56,6 +56,7 @@ public class GameUI : MonoBehaviour
 
     Coroutine integrationLoadingCoroutine;
     Coroutine loadingBarCoroutine;
+    Coroutine fadeCoroutine;
 
     bool launchedApp;
     bool clikedSocialButton;
@@ -397,12 +398,20 @@ public class GameUI : MonoBehaviour
 
     public void FadeToBlack()
     {
-        StartCoroutine(Fade(true));
+        if (fadeCoroutine != null)
+        {
+            StopCoroutine(fadeCoroutine);
+        }
+        fadeCoroutine = StartCoroutine(Fade(true));
     }
 
     public void FadeToGame()
     {
-        StartCoroutine(Fade(false));
+        if (fadeCoroutine != null)
+        {
+            StopCoroutine(fadeCoroutine);
+        }
+        fadeCoroutine = StartCoroutine(Fade(false));
     }
 
     /// <summary>

@@ -212,7 +212,7 @@ public class SpikePlatform : Platform
 
     /// <summary>
     /// This puts raised spikes back to idle at once, with no animation or sound, and restores the
-    /// activated flag from Awake.
+    /// activated flag from Awake. A rise still under way is stopped.
     /// </summary>
     public override void Restart()
     {
@@ -220,6 +220,7 @@ public class SpikePlatform : Platform
         {
             if (spiked && !alwaysActive)
             {
+                StopAllCoroutines();
                 SwitchToDynamicModel();
                 anim.Play("Idle", 0);
                 animating = false;

@@ -9,7 +9,7 @@ internal class TelbetorGDPRAndroid2 : MonoBehaviour
         // opted in.
         try
         {
-            AndroidJavaObject androidJavaObject = new AndroidJavaObject("com.telbetor.promotion.Unity3d.Unity3dHelper", new object[]
+            using AndroidJavaObject androidJavaObject = new AndroidJavaObject("com.telbetor.promotion.Unity3d.Unity3dHelper", new object[]
             {
             });
             result = androidJavaObject.CallStatic<bool>("IsTelbetorGdprOptin", new object[]

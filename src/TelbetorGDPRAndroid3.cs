@@ -9,7 +9,7 @@ internal class TelbetorGDPRAndroid3 : MonoBehaviour
         // region.
         try
         {
-            AndroidJavaObject androidJavaObject = new AndroidJavaObject("com.telbetor.promotion.Unity3d.Unity3dHelper", new object[]
+            using AndroidJavaObject androidJavaObject = new AndroidJavaObject("com.telbetor.promotion.Unity3d.Unity3dHelper", new object[]
             {
             });
             result = androidJavaObject.CallStatic<bool>("IsTelbetorCountryGdpr", new object[]

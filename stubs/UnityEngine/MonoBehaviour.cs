@@ -33,6 +33,11 @@ namespace UnityEngine
                 EngineHost.StopCoroutine(routine);
             }
         }
+
+        public void StopAllCoroutines()
+        {
+            EngineHost.StopCoroutines(this);
+        }
     }
 
     public sealed class Coroutine
