@@ -1,9 +1,10 @@
 using UnityEngine;
 
 /// <summary>
-/// Opens the native consent window via a static call on the helper class.
+/// Reaches the native consent helper through static calls on its class: the consent window here,
+/// the opt-in and the country check in the files beside it.
 /// </summary>
-internal class TelbetorGDPRAndroid : MonoBehaviour
+internal partial class TelbetorGDPRAndroid : MonoBehaviour
 {
     public static void Show()
     {

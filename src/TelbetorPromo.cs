@@ -46,7 +46,7 @@ public class TelbetorPromo : MonoBehaviour
 
     public static bool IsTelbetorCountryGdpr()
     {
-        return TelbetorGDPRAndroid3.IsTelbetorCountryGdpr();
+        return TelbetorGDPRAndroid.IsTelbetorCountryGdpr();
     }
 
     public static bool IsTelbetorGdprOptin()
@@ -56,7 +56,7 @@ public class TelbetorPromo : MonoBehaviour
         // Outside consent countries the player counts as opted in without asking the native side.
         if (TelbetorPromo.IsTelbetorCountryGdpr())
         {
-            result = TelbetorGDPRAndroid2.IsTelbetorGdprOptin();
+            result = TelbetorGDPRAndroid.IsTelbetorGdprOptin();
         }
         else
         {

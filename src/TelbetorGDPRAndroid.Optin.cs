@@ -1,6 +1,6 @@
 using UnityEngine;
 
-internal class TelbetorGDPRAndroid2 : MonoBehaviour
+internal partial class TelbetorGDPRAndroid
 {
     public static bool IsTelbetorGdprOptin()
     {

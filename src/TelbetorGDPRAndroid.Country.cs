@@ -1,6 +1,6 @@
 using UnityEngine;
 
-internal class TelbetorGDPRAndroid3 : MonoBehaviour
+internal partial class TelbetorGDPRAndroid
 {
     public static bool IsTelbetorCountryGdpr()
     {
