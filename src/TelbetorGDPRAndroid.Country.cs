@@ -4,7 +4,6 @@ internal partial class TelbetorGDPRAndroid
 {
     public static bool IsTelbetorCountryGdpr()
     {
-        bool result;
         // Any failure reaching the native helper reports the country as outside the consent
         // region.
         try
@@ -12,14 +11,13 @@ internal partial class TelbetorGDPRAndroid
             using AndroidJavaObject androidJavaObject = new AndroidJavaObject("com.telbetor.promotion.Unity3d.Unity3dHelper", new object[]
             {
             });
-            result = androidJavaObject.CallStatic<bool>("IsTelbetorCountryGdpr", new object[]
+            return androidJavaObject.CallStatic<bool>("IsTelbetorCountryGdpr", new object[]
             {
             });
         }
         catch
         {
-            result = false;
+            return false;
         }
-        return result;
     }
 }

@@ -4,7 +4,6 @@ internal partial class TelbetorGDPRAndroid
 {
     public static bool IsTelbetorGdprOptin()
     {
-        bool result;
         // Any failure reaching the native helper, such as running off-device, is treated as not
         // opted in.
         try
@@ -12,14 +11,13 @@ internal partial class TelbetorGDPRAndroid
             using AndroidJavaObject androidJavaObject = new AndroidJavaObject("com.telbetor.promotion.Unity3d.Unity3dHelper", new object[]
             {
             });
-            result = androidJavaObject.CallStatic<bool>("IsTelbetorGdprOptin", new object[]
+            return androidJavaObject.CallStatic<bool>("IsTelbetorGdprOptin", new object[]
             {
             });
         }
         catch
         {
-            result = false;
+            return false;
         }
-        return result;
     }
 }

@@ -51,18 +51,15 @@ public class TelbetorPromo : MonoBehaviour
 
     public static bool IsTelbetorGdprOptin()
     {
-        bool result;
-
         // Outside consent countries the player counts as opted in without asking the native side.
         if (TelbetorPromo.IsTelbetorCountryGdpr())
         {
-            result = TelbetorGDPRAndroid.IsTelbetorGdprOptin();
+            return TelbetorGDPRAndroid.IsTelbetorGdprOptin();
         }
         else
         {
-            result = true;
+            return true;
         }
-        return result;
     }
 
     public void interstitielDidLoad(string parameter)
