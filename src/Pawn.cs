@@ -167,11 +167,11 @@ public class Pawn : MonoBehaviour
         {
             // Horizontal damping per second: 35 when standing, 2 for a dead pawn in air, 0
             // otherwise, so running and live air motion keep their speed.
-            float num = 0f;
+            float damping = 0f;
             switch (state)
             {
                 case State.Standing:
-                    num = 35f;
+                    damping = 35f;
                     break;
                 default:
                     if (state != State.InAir)
@@ -187,70 +187,70 @@ public class Pawn : MonoBehaviour
                     }
                     else if (!alive)
                     {
-                        num = 2f;
+                        damping = 2f;
                     }               
                     break;
             }
             // Exponential decay: with a 0.02 s step and damping 35, velocity.x keeps 30% of its
             // value each tick.
-            velocity.x -= velocity.x * num * Time.fixedDeltaTime;
+            velocity.x -= velocity.x * damping * Time.fixedDeltaTime;
 
             if (alive && The.gameLogic.mode != GameMode.MainMenu && airMove && !wallBounce && !locked && (state == State.Running || state == State.InAir))
             {
                 // Acceleration toward maxSpeed is halved in air, 30 on ground versus 15 airborne;
                 // speed can slightly exceed maxSpeed by one step.
-                float num2 = 30f;
+                float acceleration = 30f;
                 if (!grounded)
                 {
-                    num2 = 15f;
+                    acceleration = 15f;
                 }
                 switch (direction)
                 {
                     case Direction.Right:
                         if (velocity.x < maxSpeed)
                         {
-                            velocity.x += num2 * Time.fixedDeltaTime;
+                            velocity.x += acceleration * Time.fixedDeltaTime;
                         }
                         break;
                     case Direction.Left:
                         if (velocity.x > -maxSpeed)
                         {
-                            velocity.x -= num2 * Time.fixedDeltaTime;
+                            velocity.x -= acceleration * Time.fixedDeltaTime;
                         }
                         break;
                 }
             }
-            float num3 = boxCollider.size.x * 0.5f;
+            float halfWidth = boxCollider.size.x * 0.5f;
             // Reset every tick; only a platform top this tick sets it true again, so leaving an
             // edge is detected.
             grounded = false;
-            bool flag = false;
-            if (!flag)
+            bool touchedSolid = false;
+            if (!touchedSolid)
             {
-                foreach (Platform current in The.gameLogic.platforms)
+                foreach (Platform platform in The.gameLogic.platforms)
                 {
-                    if (!(current == null) && current.gameObject && current.boxCollider)
+                    if (platform != null && platform.gameObject && platform.boxCollider)
                     {
-                        if (current.boxCollider && !current.boxCollider.enabled)
+                        if (platform.boxCollider && !platform.boxCollider.enabled)
                         {
                             continue;
                         }
-                        if (!current.gameObject.activeInHierarchy)
+                        if (!platform.gameObject.activeInHierarchy)
                         {
                             continue;
                         }
-                        Vector3 a = current.transform.position + current.boxCollider.center;
-                        Vector3 halfSize = current.boxCollider.size * 0.5f;
-                        Vector3 b = this.transform.position + boxCollider.center;
-                        float topEdgeY = a.y + halfSize.y;
+                        Vector3 platformCenter = platform.transform.position + platform.boxCollider.center;
+                        Vector3 halfSize = platform.boxCollider.size * 0.5f;
+                        Vector3 pawnCenter = this.transform.position + boxCollider.center;
+                        float topEdgeY = platformCenter.y + halfSize.y;
                         // actionLockTimer above zero suppresses spike deaths entirely.
-                        if (alive && actionLockTimer <= 0f && current is SpikePlatform)
+                        if (alive && actionLockTimer <= 0f && platform is SpikePlatform)
                         {
-                            SpikePlatform spikePlatform = (SpikePlatform)current;
+                            SpikePlatform spikePlatform = (SpikePlatform)platform;
                             if (!spikePlatform.isDisabled && spikePlatform.spiked)
                             {
-                                bool flag2 = false;
-                                switch (current.direction)
+                                bool impaled = false;
+                                switch (platform.direction)
                                 {
                                     case Platform.Direction.Up:
                                         // Upward spikes kill when falling slowly into the spike
@@ -258,7 +258,7 @@ public class Pawn : MonoBehaviour
                                         // of the spike centre.
                                         if (velocity.y < 1f && spikePlatform.spikeCollider.bounds.Contains(transform.position) && (!grounded || grounded && Mathf.Abs(transform.position.x - spikePlatform.transform.position.x) < .5f))
                                         {
-                                            flag2 = true;
+                                            impaled = true;
                                             StartCoroutine(MoveToLocation(spikePlatform.spikeCollider.transform.position, 0.1f));
                                         }                                  
                                         break;
@@ -267,20 +267,20 @@ public class Pawn : MonoBehaviour
                                         // above the feet, and only while airborne.
                                         if (Vector3.Distance(this.transform.position + new Vector3(0f, boxCollider.size.y, 0f), spikePlatform.spikeCenter.position) < 1f && !grounded)
                                         {
-                                            flag2 = true;
+                                            impaled = true;
                                             StartCoroutine(MoveToLocation(spikePlatform.transform.position+ new Vector3(0,-3.5f,0), 0.1f));
                                         }
                                         break;
                                     case Platform.Direction.Left:
                                     case Platform.Direction.Right:
-                                        if (Vector3.Distance(b, spikePlatform.spikeCenter.position) < 1f || Vector3.Distance(b, spikePlatform.transform.position) < 1.5f)
+                                        if (Vector3.Distance(pawnCenter, spikePlatform.spikeCenter.position) < 1f || Vector3.Distance(pawnCenter, spikePlatform.transform.position) < 1.5f)
                                         {
-                                            flag2 = true;
+                                            impaled = true;
                                             StartCoroutine(MoveToLocation(spikePlatform.spikeCenter.position + new Vector3(0f, -1.8f, 0f), 0.1f));
                                         }                                   
                                         break;
                                 }
-                                if (flag2)
+                                if (impaled)
                                 {
                                     trapDirection = spikePlatform.direction;
                                     Death(Pawn.DeathType.Spikes, false);
@@ -289,11 +289,11 @@ public class Pawn : MonoBehaviour
                         }
                         // Trampoline trigger is probed at the body side facing the trampoline:
                         // feet for Up, head for Down, mid-height edges for the sides.
-                        if (current is Trampoline)
+                        if (platform is Trampoline)
                         {
-                            Trampoline trampoline = (Trampoline)current;
+                            Trampoline trampoline = (Trampoline)platform;
                             Vector3 point = this.transform.position;
-                            switch (current.direction)
+                            switch (platform.direction)
                             {
                                 case Platform.Direction.Up:
                                     point = this.transform.position;
@@ -315,13 +315,13 @@ public class Pawn : MonoBehaviour
                         }
                         // Horizontal overlap between the pawn's half-width and the platform's
                         // extent; only Up platforms are resolved below.
-                        if (this.transform.position.x + num3 >= a.x - halfSize.x)
+                        if (this.transform.position.x + halfWidth >= platformCenter.x - halfSize.x)
                         {
-                            if (this.transform.position.x - num3 <= a.x + halfSize.x)
+                            if (this.transform.position.x - halfWidth <= platformCenter.x + halfSize.x)
                             {
-                                if (current.direction == Platform.Direction.Up)
+                                if (platform.direction == Platform.Direction.Up)
                                 {
-                                    flag = true;
+                                    touchedSolid = true;
                                     // Within half a unit below the top the pawn snaps onto it;
                                     // Land runs only when moving down, so upward passes still
                                     // snap.
@@ -331,7 +331,7 @@ public class Pawn : MonoBehaviour
                                         {
                                             if (velocity.y < 0f)
                                             {
-                                                currentPlatform = current;
+                                                currentPlatform = platform;
                                                 Land();
                                             }
                                             Vector3 position = this.transform.position;
@@ -339,7 +339,7 @@ public class Pawn : MonoBehaviour
                                             this.transform.position = position;
                                             wallBounce = false;
                                             grounded = true;
-                                            current.StepOn();
+                                            platform.StepOn();
                                             continue;
                                         }
                                     }
@@ -353,16 +353,16 @@ public class Pawn : MonoBehaviour
                                             {
                                                 if (alive)
                                                 {
-                                                    if (current.canLedgeGrab)
+                                                    if (platform.canLedgeGrab)
                                                     {
-                                                        if (transform.position.x < a.x && direction == Direction.Right || transform.position.x > a.x && direction == Direction.Left)
+                                                        if (transform.position.x < platformCenter.x && direction == Direction.Right || transform.position.x > platformCenter.x && direction == Direction.Left)
                                                         {
-                                                            if (this.transform.position.y > topEdgeY - 3f && !Physics.Raycast(a + new Vector3(-(float)this.GetDirMult() * 1.5f, 0f, 0f), Vector3.down, 2f, The.gameLogic.solidLayers))
+                                                            if (this.transform.position.y > topEdgeY - 3f && !Physics.Raycast(platformCenter + new Vector3(-this.GetDirMult() * 1.5f, 0f, 0f), Vector3.down, 2f, The.gameLogic.solidLayers))
                                                             {
                                                                 if (velocity.y < 0f)
                                                                 {
-                                                                    current.GrabOnto();
-                                                                    this.LedgeGrab(current, a);
+                                                                    platform.GrabOnto();
+                                                                    this.LedgeGrab(platform, platformCenter);
                                                                     // Stops checking further platforms once grabbed,
                                                                     // since LedgeGrab makes the pawn kinematic.
                                                                     break;
@@ -385,26 +385,25 @@ public class Pawn : MonoBehaviour
                                     {
                                         if (this.transform.position.y < topEdgeY - 2.5f && velocity.y > 0f)
                                         {
-                                            bool flag3 = false;
-                                            RaycastHit[] array = Physics.RaycastAll(a + new Vector3(0f, 1f, 0f), Vector3.down, 1f, The.gameLogic.solidLayers);
-                                            if (array.Length > 0)
+                                            bool blockAbove = false;
+                                            RaycastHit[] hits = Physics.RaycastAll(platformCenter + new Vector3(0f, 1f, 0f), Vector3.down, 1f, The.gameLogic.solidLayers);
+                                            if (hits.Length > 0)
                                             {
-                                                RaycastHit[] array2 = array;
-                                                for (int i = 0; i < array2.Length; i++)
+                                                for (int i = 0; i < hits.Length; i++)
                                                 {
-                                                    RaycastHit raycastHit = array2[i];
-                                                    if (raycastHit.collider.GetComponent<Block>())
+                                                    RaycastHit hit = hits[i];
+                                                    if (hit.collider.GetComponent<Block>())
                                                     {
-                                                        flag3 = true;
+                                                        blockAbove = true;
                                                         break;
                                                     }
                                                 }
                                             }
-                                            if (!flag3)
+                                            if (!blockAbove)
                                             {
-                                                if (current is CrumblingPlatform)
+                                                if (platform is CrumblingPlatform)
                                                 {
-                                                    CrumblingPlatform crumblingPlatform = (CrumblingPlatform)current;
+                                                    CrumblingPlatform crumblingPlatform = (CrumblingPlatform)platform;
                                                     crumblingPlatform.StepOn();
                                                 }
                                                 velocity.y = 0f;
@@ -416,55 +415,55 @@ public class Pawn : MonoBehaviour
                         }                   
                     }
                 }
-                foreach (Block current2 in The.gameLogic.blocks)
+                foreach (Block block in The.gameLogic.blocks)
                 {
-                    if (!(current2 == null) && current2.gameObject && current2.boxCollider)
+                    if (block != null && block.gameObject && block.boxCollider)
                     {
-                        if (current2.boxCollider && !current2.boxCollider.enabled)
+                        if (block.boxCollider && !block.boxCollider.enabled)
                         {
                             continue;
                         }
-                        if (!current2.gameObject.activeInHierarchy)
+                        if (!block.gameObject.activeInHierarchy)
                         {
                             continue;
                         }
-                        Vector3 position2 = current2.transform.position;
-                        Vector3 vector2 = current2.boxCollider.size * 0.5f;
+                        Vector3 blockPosition = block.transform.position;
+                        Vector3 halfSize = block.boxCollider.size * 0.5f;
                         // Unlike platforms, block extents honour local scale, e.g. size 1 with
                         // scale 4 gives half-width 2.
-                        vector2.x *= current2.transform.localScale.x;
-                        vector2.y *= current2.transform.localScale.y;
-                        vector2.z *= current2.transform.localScale.z;
-                        float topEdgeY = position2.y + vector2.y;
+                        halfSize.x *= block.transform.localScale.x;
+                        halfSize.y *= block.transform.localScale.y;
+                        halfSize.z *= block.transform.localScale.z;
+                        float topEdgeY = blockPosition.y + halfSize.y;
                         // Bottom bound extends 2.5 below the block so the pawn's body, not just
                         // its feet, collides.
-                        float num4 = position2.y - vector2.y - 2.5f;
-                        float num5 = position2.x - vector2.x;
-                        float num6 = position2.x + vector2.x;
-                        float num7 = position2.z + vector2.z;
-                        float num8 = position2.z - vector2.z;
-                        if (this.transform.position.z > num8)
+                        float bottomEdgeY = blockPosition.y - halfSize.y - 2.5f;
+                        float leftEdgeX = blockPosition.x - halfSize.x;
+                        float rightEdgeX = blockPosition.x + halfSize.x;
+                        float farEdgeZ = blockPosition.z + halfSize.z;
+                        float nearEdgeZ = blockPosition.z - halfSize.z;
+                        if (this.transform.position.z > nearEdgeZ)
                         {
-                            if (this.transform.position.z < num7)
+                            if (this.transform.position.z < farEdgeZ)
                             {
-                                float num9 = this.transform.position.x - num3;
-                                float num10 = this.transform.position.x + num3;
-                                if (num10 >= num5)
+                                float pawnLeftX = this.transform.position.x - halfWidth;
+                                float pawnRightX = this.transform.position.x + halfWidth;
+                                if (pawnRightX >= leftEdgeX)
                                 {
-                                    if (num9 <= num6)
+                                    if (pawnLeftX <= rightEdgeX)
                                     {
                                         if (this.transform.position.y <= topEdgeY)
                                         {
-                                            if (this.transform.position.y >= num4)
+                                            if (this.transform.position.y >= bottomEdgeY)
                                             {
-                                                flag = true;
-                                                Vector3 position3 = this.transform.position;
+                                                touchedSolid = true;
+                                                Vector3 pawnPosition = this.transform.position;
                                                 if (state != State.LedgeGrab)
                                                 {
                                                     // Running into a block's near side faster than 2
                                                     // units/s stops on the ground, or bounces off if
                                                     // falling faster than 5 units/s.
-                                                    if ((velocity.x > 2f && direction == Direction.Right && position3.x < position2.x) || (velocity.x < -2f && direction == Direction.Left && position3.x > position2.x))
+                                                    if ((velocity.x > 2f && direction == Direction.Right && pawnPosition.x < blockPosition.x) || (velocity.x < -2f && direction == Direction.Left && pawnPosition.x > blockPosition.x))
                                                     {
                                                         if (grounded && state == State.Running && !locked)
                                                         {
@@ -486,27 +485,27 @@ public class Pawn : MonoBehaviour
                                                     // Only the top unit of a landable block catches the
                                                     // pawn; deeper overlaps fall through to side
                                                     // resolution.
-                                                    if (this.transform.position.y > topEdgeY - 1f && current2.canLand)
+                                                    if (this.transform.position.y > topEdgeY - 1f && block.canLand)
                                                     {
                                                         if (velocity.y < 0f)
                                                         {
                                                             this.Land();
                                                         }                                               
-                                                        position3.y = topEdgeY;
+                                                        pawnPosition.y = topEdgeY;
                                                         velocity.y = 0f;
                                                         grounded = true;
                                                     }
                                                 }
                                                 // Head hit from below; the 0.1 inset keeps corner
                                                 // contacts counted as side hits.
-                                                if (this.transform.position.y < num4 + 0.5f && num10 > num5 + 0.1f && num9 < num6 - 0.1f)
+                                                if (this.transform.position.y < bottomEdgeY + 0.5f && pawnRightX > leftEdgeX + 0.1f && pawnLeftX < rightEdgeX - 0.1f)
                                                 {
-                                                    position3.y = num4;
+                                                    pawnPosition.y = bottomEdgeY;
                                                     velocity.y = 0f;
                                                 }
-                                                else if (position3.x < position2.x && velocity.x > 0f)
+                                                else if (pawnPosition.x < blockPosition.x && velocity.x > 0f)
                                                 {
-                                                    position3.x = position2.x - vector2.x - num3;
+                                                    pawnPosition.x = blockPosition.x - halfSize.x - halfWidth;
                                                     if (grounded && Mathf.Abs(velocity.x) < 0.5f)
                                                     {
                                                         SwitchState(State.Standing);
@@ -518,15 +517,15 @@ public class Pawn : MonoBehaviour
                                                         velocity.x = 0f;
                                                     }
                                                 }
-                                                else if (position3.x > position2.x && velocity.x < 0f)
+                                                else if (pawnPosition.x > blockPosition.x && velocity.x < 0f)
                                                 {
-                                                    position3.x = position2.x + vector2.x + num3;
+                                                    pawnPosition.x = blockPosition.x + halfSize.x + halfWidth;
                                                     if (!wallBounce)
                                                     {
                                                         velocity.x = 0f;
                                                     }
                                                 }
-                                                this.transform.position = position3;
+                                                this.transform.position = pawnPosition;
                                             }
                                         }
                                     }
@@ -536,41 +535,41 @@ public class Pawn : MonoBehaviour
                     }
                 }
             }
-            foreach (Ledge current3 in The.gameLogic.ledges)
+            foreach (Ledge ledge in The.gameLogic.ledges)
             {
-                if (!(current3 == null) && current3.gameObject && current3.gameObject.activeInHierarchy)
+                if (ledge != null && ledge.gameObject && ledge.gameObject.activeInHierarchy)
                 {
                     // Ledge objects are matched against a point 3 units above the feet, roughly
                     // hand height, and only when facing toward them.
-                    if (Vector3.Distance(this.transform.position + new Vector3(0f, 3f, 0f), current3.transform.position) < 1f)
+                    if (Vector3.Distance(this.transform.position + new Vector3(0f, 3f, 0f), ledge.transform.position) < 1f)
                     {
                         if (velocity.y < 0f)
                         {
-                            if ((direction == Direction.Right && current3.direction == Direction.Left) || (direction == Direction.Left && current3.direction == Direction.Right))
+                            if ((direction == Direction.Right && ledge.direction == Direction.Left) || (direction == Direction.Left && ledge.direction == Direction.Right))
                             {
-                                this.LedgeGrab(current3, current3.transform.position);
+                                this.LedgeGrab(ledge, ledge.transform.position);
                                 break;
                             }
                         }
                     }
                 }
             }
-            foreach (Trigger current4 in The.gameLogic.triggers)
+            foreach (Trigger trigger in The.gameLogic.triggers)
             {
-                if (!(current4 == null) && current4.gameObject && current4.gameObject.activeInHierarchy)
+                if (trigger != null && trigger.gameObject && trigger.gameObject.activeInHierarchy)
                 {
-                    Vector3 position4 = this.transform.position + boxCollider.center;
-                    Vector3 vector3 = current4.transform.lossyScale * 0.5f;
-                    Vector3 position5 = current4.transform.position;
-                    if (position4.x >= position5.x - vector3.x)
+                    Vector3 pawnCenter = this.transform.position + boxCollider.center;
+                    Vector3 halfScale = trigger.transform.lossyScale * 0.5f;
+                    Vector3 triggerPosition = trigger.transform.position;
+                    if (pawnCenter.x >= triggerPosition.x - halfScale.x)
                     {
-                        if (position4.x <= position5.x + vector3.x)
+                        if (pawnCenter.x <= triggerPosition.x + halfScale.x)
                         {
-                            if (position4.y >= position5.y - vector3.y)
+                            if (pawnCenter.y >= triggerPosition.y - halfScale.y)
                             {
-                                if (position4.y <= position5.y + vector3.y)
+                                if (pawnCenter.y <= triggerPosition.y + halfScale.y)
                                 {
-                                    TriggerCollision(current4);
+                                    TriggerCollision(trigger);
                                     // At most one trigger fires per tick; the first overlapping
                                     // one in list order wins.
                                     break;
@@ -621,15 +620,15 @@ public class Pawn : MonoBehaviour
                 float height = (this.transform.position.y - floorPoint.y);
                 // Shadow fades out over 4 units of height: 0 units gives alpha 0.3, 2 units gives
                 // 0.15, 4 or more hides it.
-                float a2 = Mathf.InverseLerp(0f, 4f, height);
-                if (a2 < 1f)
+                float fade = Mathf.InverseLerp(0f, 4f, height);
+                if (fade < 1f)
                 {
                     shadow.gameObject.SetActive(true);
                     // Lifted 0.08 above the floor to avoid z-fighting with the surface.
                     shadow.transform.position = floorPoint + new Vector3(0f, 0.08f, 0f);
                     Color backgroundColor = The.world.palette.backgroundColor;
-                    float a3 = Mathf.Lerp(0.3f, 0f, a2);
-                    shadow.material.SetColor("_Color", new Color(backgroundColor.r, backgroundColor.g, backgroundColor.b, a3));
+                    float alpha = Mathf.Lerp(0.3f, 0f, fade);
+                    shadow.material.SetColor("_Color", new Color(backgroundColor.r, backgroundColor.g, backgroundColor.b, alpha));
                 }
                 else
                 {
@@ -794,7 +793,7 @@ public class Pawn : MonoBehaviour
         ragdoll.Bind(bones);
         // Ragdoll inherits the current velocity plus a random impulse of magnitude 10 to 14 in any
         // direction.
-        ragdoll.SetForce((Vector3)velocity,(UnityEngine.Random.insideUnitSphere.normalized* UnityEngine.Random.Range(10, 15)));
+        ragdoll.SetForce(velocity,(UnityEngine.Random.insideUnitSphere.normalized* UnityEngine.Random.Range(10, 15)));
         // Pawn is hidden while the ragdoll stands in for it.
         base.gameObject.SetActive(false);
     }
@@ -943,13 +942,12 @@ public class Pawn : MonoBehaviour
     {
         // Probes one unit ahead at height fraction times collider height; only Block hits count as
         // solid.
-        RaycastHit[] array = Physics.RaycastAll(this.transform.position + new Vector3(0f, this.boxCollider.size.y * height, 0f), new Vector3((float)this.GetDirMult(), 0f, 0f), 1f, The.gameLogic.solidLayers);
-        RaycastHit[] array2 = array;
-        for (int i = 0; i < array2.Length; i++)
+        RaycastHit[] hits = Physics.RaycastAll(this.transform.position + new Vector3(0f, this.boxCollider.size.y * height, 0f), new Vector3(this.GetDirMult(), 0f, 0f), 1f, The.gameLogic.solidLayers);
+        for (int i = 0; i < hits.Length; i++)
         {
-            RaycastHit raycastHit = array2[i];
-            Block component = raycastHit.collider.GetComponent<Block>();
-            if (component)
+            RaycastHit hit = hits[i];
+            Block block = hit.collider.GetComponent<Block>();
+            if (block)
             {
                 return true;
             }
