@@ -369,7 +369,7 @@ public class Player : Pawn
                                    new Vector3(dirMult, 0f, 0f),
                                    out hit,
                                    1f,
-                                   (int)The.gameLogic.solidLayers))
+                                   The.gameLogic.solidLayers))
                 {
                     animator.SetTrigger("GrabLedge");
                     actionLockTimer = 0.1f;
@@ -425,7 +425,7 @@ public class Player : Pawn
 
         // The offset is kept relative to the grabbed object, so a moving platform carries the
         // hanging player with it.
-        Vector3 endPosOffset = endPos - grabbedTransform.transform.position;
+        Vector3 endPosOffset = endPos - grabbedTransform.position;
 
         Instantiate(The.prefabs.ledgeGrabParticles,
                     ledgePos + new Vector3(dirMult * 0.5f, 0f, 0f),
@@ -960,7 +960,7 @@ public class Player : Pawn
 
             StopJumpTrail();
 
-            jumpTrail = (GameEffect)Instantiate(The.prefabs.jumpTrail, transform.position, Quaternion.identity);
+            jumpTrail = Instantiate(The.prefabs.jumpTrail, transform.position, Quaternion.identity);
             // The trail is parented to follow the player. LateUpdate also re-centres it between
             // the feet every frame.
             jumpTrail.transform.SetParent(this.transform);
