@@ -250,27 +250,27 @@ public class GameUI : MonoBehaviour
     /// </summary>
     void ToggleAnimatedElement(Animator anim, bool toggle, bool useAnimation)
     {
-        string s1 = string.Empty;
-        string s2 = string.Empty;
+        string trigger = string.Empty;
+        string state = string.Empty;
 
         if(toggle)
         {
-            s1 = "Enable";
-            s2 = "Enabled";
+            trigger = "Enable";
+            state = "Enabled";
         }
         else
         {
-            s1 = "Disable";
-            s2 = "Disabled";
+            trigger = "Disable";
+            state = "Disabled";
         }
 
         if(useAnimation)
         {
-            anim.SetTrigger(s1);
+            anim.SetTrigger(trigger);
         }
         else
         {
-            anim.Play(s2, 0);
+            anim.Play(state, 0);
         }
     }
 
@@ -573,22 +573,22 @@ public class GameUI : MonoBehaviour
     {
         foreach(Button button in socialButtons)
         {
-            Button.ButtonClickedEvent bce = button.onClick;
+            Button.ButtonClickedEvent onClick = button.onClick;
             Image image =  (Image)button.targetGraphic;
 
-            bce.RemoveAllListeners ();
+            onClick.RemoveAllListeners ();
 
             float v = UnityEngine.Random.value;
 
             if(v < 0.5f)
             {
                 image.sprite = The.resources.ui.instagramIcon;
-                bce.AddListener(() => { InstagramButton(); } );
+                onClick.AddListener(() => { InstagramButton(); } );
             }
             else
             {
                 image.sprite = The.resources.ui.twitterIcon;
-                bce.AddListener(() => { TwitterButton(); } );
+                onClick.AddListener(() => { TwitterButton(); } );
             }
         }
 

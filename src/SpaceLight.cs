@@ -12,11 +12,11 @@ public class SpaceLight : MonoBehaviour {
 
 	private void FixedUpdate() {
 		if (_light) {
-			Vector2 ss = transform.position;
-			Vector2 cc = The.gameCamera.transform.position;
+			Vector2 lightPosition = transform.position;
+			Vector2 cameraPosition = The.gameCamera.transform.position;
 			// Full brightness within 4 units of the camera, fading to off at 15. Past 15 the light
 			// is disabled to save cost.
-			float t = Mathf.InverseLerp(15f, 4f, Vector2.Distance(ss, cc));
+			float t = Mathf.InverseLerp(15f, 4f, Vector2.Distance(lightPosition, cameraPosition));
 			if (t > 0f) {
 				_light.enabled = true;
 				_light.intensity = Mathf.Lerp(0f, origIntensity, t);
