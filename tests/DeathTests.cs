@@ -13,7 +13,7 @@ public class DeathTests : GameTest
     // two thirds of the level, past Var.minRevivePercentage; the nearest run piece starts at x = 20.
     static readonly string[] gapLate = { "Run", "Run", "Gap" };
 
-    // Job 14: paying 100 of the score revives at the checkpoint with the tiles reset; one revive
+    // Paying 100 of the score revives at the checkpoint with the tiles reset; one revive
     // per try, so the next death ends it though the score would pay again.
     [Fact]
     public void PayingForTheReviveRespawnsAtTheCheckpointWithTilesReset()
@@ -47,7 +47,7 @@ public class DeathTests : GameTest
         Assert.Equal("GAME OVER", OfferOrGameOver());
     }
 
-    // Job 15: the skip offer comes at Var.maxDeathsInLevel deaths; taking it goes to the next level.
+    // The skip offer comes at Var.maxDeathsInLevel deaths; taking it goes to the next level.
     [Fact]
     public void SkipOfferAtMaxDeathsTakesThePlayerToTheNextLevel()
     {
@@ -70,7 +70,7 @@ public class DeathTests : GameTest
         Assert.Equal("50", The.gameUI.scoreText.text);
     }
 
-    // Rule of job 15: past the first, the skip comes back every Var.reviveDeathPeriod deaths
+    // Past the first, the skip comes back every Var.reviveDeathPeriod deaths
     // (10, 14, 18, ...), and a skip is offered even below Var.minRevivePercentage.
     [Theory]
     [InlineData("Run,Run,Gap", 10, "REVIVE?")]
@@ -88,7 +88,7 @@ public class DeathTests : GameTest
         Assert.Equal(savedDeaths + 1, SavedGame().deathsInLevel);
     }
 
-    // Job 16: left alone, the offer's countdown runs out into the game-over screen; MainButton
+    // Left alone, the offer's countdown runs out into the game-over screen; MainButton
     // restarts the scene. Declining the offer does the same, and HomeButton restarts too.
     [Fact]
     public void CountdownEndsInGameOverAndItsButtonsRestartTheScene()
@@ -121,7 +121,7 @@ public class DeathTests : GameTest
         Assert.Equal("150", The.gameUI.scoreText.text);
     }
 
-    // Job 17: a completed rewarded ad revives, for no score; the buy button needs the score.
+    // A completed rewarded ad revives, for no score; the buy button needs the score.
     [Fact]
     public void CompletedRewardedAdRevives()
     {
@@ -143,7 +143,7 @@ public class DeathTests : GameTest
         Assert.False(The.gameUI.gameOverScreen.open);
     }
 
-    // Job 17: with no offer, every Var.interstitialFrequency-th game over shows an interstitial,
+    // With no offer, every Var.interstitialFrequency-th game over shows an interstitial,
     // and every Var.telbetorSquareWaitTime-th one the promotion square.
     [Fact]
     public void InterstitialAndPromotionSquareArePacedByGameOvers()
@@ -163,7 +163,7 @@ public class DeathTests : GameTest
         Assert.Equal("123450", squareWaits);
     }
 
-    // Rule of job 14: where the revive puts the player: 3 units into the nearest run piece before
+    // Where the revive puts the player: 3 units into the nearest run piece before
     // the death (a later one doesn't count, nor the first piece), else x = 3.
     [Theory]
     [InlineData("Run,Gap", 3)]
@@ -182,7 +182,7 @@ public class DeathTests : GameTest
         Assert.Equal(0, The.player.transform.position.y, 2);
     }
 
-    // Rules of job 14: which second chance a death gets: none below Var.minRevivePercentage, none
+    // Which second chance a death gets: none below Var.minRevivePercentage, none
     // without the cost (100) in score and no ad; on level 1 a revive at once, with no screen.
     [Theory]
     [InlineData("Run,Run,Gap", 100, "REVIVE?")]

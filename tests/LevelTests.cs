@@ -35,8 +35,6 @@ public class LevelTests : GameTest
         PlayerPrefs.Save();
     }
 
-    // Jobs
-
     [Fact]
     public void LaunchFillsTheLoadingBarAndOpensTheMainMenuOnTheSavedLevel()
     {

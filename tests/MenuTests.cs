@@ -15,7 +15,6 @@ using Xunit;
 /// </summary>
 public class MenuTests : GameTest
 {
-    // Job 20
     [Fact]
     public void Options_TogglesAreKeptAcrossALaunch_AndPrivacyOpensThePolicy()
     {
@@ -44,7 +43,6 @@ public class MenuTests : GameTest
         Assert.False(Vibration.isEnabled);
     }
 
-    // Job 21
     [Fact]
     public void Store_UnpaidShowsTheError_PaidRemovesAdsAndSaves_RestoreAnswers()
     {
@@ -79,7 +77,6 @@ public class MenuTests : GameTest
         Assert.Equal("Purchases restored", The.gameUI.errorText.text);
     }
 
-    // Job 22
     [Fact]
     public void Leaderboard_SignsInAndShows_ThenSignsInAgainAtTheNextLaunch()
     {
@@ -101,7 +98,6 @@ public class MenuTests : GameTest
         Assert.Contains("would show leaderboard " + Var.leaderboardAndroid, log);
     }
 
-    // Job 23
     [Fact]
     public void Links_SocialRateAndShopButtons()
     {
@@ -134,7 +130,6 @@ public class MenuTests : GameTest
         Assert.False(IsOpen("Shop"));
     }
 
-    // Job 24
     [Fact]
     public void BackKey_ClosesOptionsThenErrorThenQuitDialog_OrOpensIt_AndQuitGameQuits()
     {
@@ -166,7 +161,6 @@ public class MenuTests : GameTest
         Assert.True(EngineHost.quitRequested);
     }
 
-    // Job 25
     [Fact]
     public void DebugMenu_OpensAndCloses_SkipsLevel_GivesScore_TogglesAds_ResetsSave_MovesCamera()
     {
@@ -215,7 +209,6 @@ public class MenuTests : GameTest
         Assert.True(save.adsEnabled);
     }
 
-    // Job 26
     [Fact]
     public void Launch_PassesConsentToTheAdSdk_AndShowsThePromotionOnLaterRunsOnly()
     {
